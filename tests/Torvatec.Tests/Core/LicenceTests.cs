@@ -30,12 +30,14 @@ namespace Torvatec.Tests.Core
         public void WithoutAKey_FortyDaysAfterTheRecordedInstall_IsBlocked()
         {
             Initialize.Set(CoreId, CoreAssembly.FullName, ProductVersion, "");
-            Key.Set(SPFarm.Local, CoreId, Key.PropertyKeySuffix.InstallDate, DateTime.UtcNow.AddDays(-40).ToString("o"));
+            var installed = DateTime.UtcNow.AddDays(-40);
+            Key.Set(SPFarm.Local, CoreId, Key.PropertyKeySuffix.InstallDate, installed.ToString("o"));
 
             var licence = new ValidatorV3(CoreId, "0000f");
 
             Assert.False(licence.IsEnabled);
             Assert.Equal("Blocked", licence.LicensedEdition);
+            Assert.Equal(installed.AddDays(30).Date, licence.ExpirationDate.Date);
             Assert.Contains("<strong>Expiration detected.</strong>", licence.StatusTag());
         }
 

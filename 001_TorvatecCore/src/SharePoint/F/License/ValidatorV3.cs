@@ -163,7 +163,7 @@ namespace Torvatec.Core.SharePoint.F.License
             {
                 TimeSpan t = (installDate.AddDays(30) - DateTime.Today);
                 int remainingDays = t.Days;
-                expirationDate = installDate.AddDays(remainingDays);
+                expirationDate = installDate.AddDays(30);
                 if (remainingDays >= 0)
                     licenseVersionCode = 0;
                 else
