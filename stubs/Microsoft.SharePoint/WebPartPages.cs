@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using System.Web.UI;
+using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 
 namespace Microsoft.SharePoint.WebPartPages
@@ -15,6 +16,10 @@ namespace Microsoft.SharePoint.WebPartPages
             Page == null ? null : System.Web.UI.WebControls.WebParts.WebPartManager.GetCurrentWebPartManager(Page);
 
         public virtual EditorPartCollection CreateEditorParts() => new EditorPartCollection();
+
+        // Mono's WebPart throws NotImplementedException here, and its Part keeps children where the control tree never looks.
+        public override ContentDirection Direction { get => ContentDirection.NotSet; set { } }
+        public override ControlCollection Controls => ((Control)this).Controls;
     }
 
     public enum TileLaunchBehavior { OpenInSamePage, OpenInNewWindow, OpenInSamePageWrappedInDialog }

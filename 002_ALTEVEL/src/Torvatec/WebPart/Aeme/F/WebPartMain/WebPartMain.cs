@@ -21,6 +21,7 @@ using Torvatec.WebPart.Aeme.F.WebPartMain.Class;
 using ALTEVEL.SharePoint.Core.AELog;
 using Microsoft.SharePoint.WebControls;
 using System.Reflection;
+using Torvatec.Core.SharePoint.F.License;
 
 namespace Torvatec.WebPart.Aeme.F.WebPartMain {
     [ToolboxItemAttribute(false)]
@@ -220,7 +221,7 @@ namespace Torvatec.WebPart.Aeme.F.WebPartMain {
             base.OnInit(e);
 
             targetAssembly = System.Reflection.Assembly.GetAssembly(this.GetType());
-            aeTrace = new AETrace(targetAssembly, this.GetType().Namespace);
+            aeTrace = new AETrace(targetAssembly, "Torvatec.WebPart.Aeme.F");
             messageOutput = new AEDialogMessage();
 
 
@@ -636,8 +637,8 @@ namespace Torvatec.WebPart.Aeme.F.WebPartMain {
                         }
 
                         tileHelper.OderId = 0;
-                        tileHelper.DestinationUrl = string.Format("{0}?{1}=Back", this.subNavigationUrlSys,
-                            RequestUrlWebPartNavigateBack);
+                        tileHelper.DestinationUrl = string.Format("{0}?{1}=Back&{2}=Back", this.subNavigationUrlSys,
+                            RequestUrlWebPartNavigateBack, RequestUrlRedirect);
                         tileHelper.AddTile();
                     }
 
@@ -655,8 +656,8 @@ namespace Torvatec.WebPart.Aeme.F.WebPartMain {
                         }
 
                         tileHelper.OderId = 9999;
-                        tileHelper.DestinationUrl = string.Format("{0}?{1}=Close", this.subNavigationUrlSys,
-                            RequestUrlWebPartNavigateBack);
+                        tileHelper.DestinationUrl = string.Format("{0}?{1}=Close&{2}=Close", this.subNavigationUrlSys,
+                            RequestUrlWebPartNavigateBack, RequestUrlRedirect);
                         tileHelper.AddTile();
                     }
 

@@ -7,7 +7,6 @@ using Microsoft.SharePoint.Utilities;
 
 using ALTEVEL.SharePoint.Core.AELog;
 using ALTEVEL.SharePoint.Core.AEUtilities;
-using ALTEVEL.SharePoint.Core.AEBase;
 using System.Reflection;
 using Torvatec.WebPart.Aeme.F.Class.Base;
 

@@ -2,7 +2,6 @@ using Microsoft.SharePoint;
 using Microsoft.SharePoint.Utilities;
 using Microsoft.SharePoint.WebControls;
 using System.Web.UI.WebControls.WebParts;
-using Torvatec.WebPart.Aeme.F.Class.Core;
 using ALTEVEL.SharePoint.Core.AEUtilities;
 using Torvatec.WebPart.Aeme.F.Class.Base;
 

@@ -50,14 +50,14 @@ namespace ALTEVEL.SharePoint.Core.Layouts.AE.SharePoint.Core
             {
                 string target = HttpUtility.UrlEncode(this.Page.Request.QueryString["AETarget"]);
 
-                string url = HttpUtility.UrlEncode(this.Page.Request.QueryString["AERedirect"]);
+                string url = this.Page.Request.QueryString["AERedirect"];
                 if (!string.IsNullOrEmpty(url))
                 {
                     HttpContext currHttpContext = HttpContext.Current;
 
                     if (!string.IsNullOrEmpty(target) && target == Target.Main.ToString() && SPContext.Current.IsPopUI)
                     {
-                        currHttpContext.Response.Write(@"<script type='text/javascript'>window.frameElement.navigateParent('" + url + @"')</script>");
+                        currHttpContext.Response.Write(@"<script type='text/javascript'>window.frameElement.navigateParent('" + HttpUtility.JavaScriptStringEncode(url) + @"')</script>");
                         currHttpContext.Response.Flush();
                         currHttpContext.Response.End();
                     }

@@ -1,0 +1,13 @@
+using System.Reflection;
+using Torvatec.WebPart.Aeme.F.Class.Base;
+
+// Read by SolutionInfo, the About editor part and the trace report (title, company, versions).
+[assembly: AssemblyTitle("AEME tiles navigation web part")]
+[assembly: AssemblyDescription("ALTEVEL core library and the AEME tiles navigation web part")]
+[assembly: AssemblyCompany("Torvatec")]
+[assembly: AssemblyProduct("Torvatec.WebPart.AEME.F")]
+[assembly: AssemblyCopyright("Copyright (c) Torvatec")]
+[assembly: AssemblyVersion("1.0.0.0")]
+[assembly: AssemblyFileVersion("1.0.0.1")]
+[assembly: AssemblyInformationalVersion("1.0.0.0")]
+[assembly: AEBaseAssemblyReleaseDate("01.12.2026")]
