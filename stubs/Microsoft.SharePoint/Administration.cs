@@ -98,7 +98,7 @@ namespace Microsoft.SharePoint.Administration
     {
         internal SPFeatureDefinition(Guid solutionId) { SolutionId = solutionId; }
         public Guid SolutionId { get; }
-        public SPObjectStatus Status => SPObjectStatus.Online;
+        public SPObjectStatus Status { get; set; } = SPObjectStatus.Online;
     }
 
     public abstract class SPDiagnosticsServiceBase

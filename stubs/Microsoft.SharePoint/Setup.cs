@@ -11,8 +11,11 @@
 //   AddField(SPList list, string internalName) -> SPField
 //   AddView(SPList list, string title) -> Guid             id for list.Views[id]
 //   AddWorkflowTemplate(SPWeb web, Guid baseId, string name, string instantiationUrl) -> SPWorkflowTemplate
+//   AddLanguage(SPWeb web, int lcid)                       a supported UI culture of the web (SupportedUICultures)
+//   GetValue(SPUserResource resource, int lcid) -> string  the value set for that culture (null when none)
 //   ActivateFeature(object parent, Guid featureId, Guid solutionId) -> SPFeatureReceiverProperties (parent: SPSite or SPWeb)
 using System;
+using System.Globalization;
 using System.Linq;
 using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.Workflow;
@@ -89,6 +92,10 @@ namespace Microsoft.SharePoint
             web.WorkflowTemplates.L.Add(template);
             return template;
         }
+
+        public static void AddLanguage(SPWeb web, int lcid) => web.UICultures.Add(new CultureInfo(lcid));
+
+        public static string GetValue(SPUserResource resource, int lcid) => resource.Values.TryGetValue(lcid, out string value) ? value : null;
 
         public static SPFeatureReceiverProperties ActivateFeature(object parent, Guid featureId, Guid solutionId)
         {
