@@ -37,9 +37,9 @@ namespace ALTEVEL.SharePoint.Core.AEUtilities
         public static string UrlRemoveQueryStringByKey(SPContext spContext, HttpContext httpContext, string key)
         {
             var requestUrl = spContext.Site.Url;
-            // The site-relative path is prefixed to the request path with its leading slash
-            // trimmed, so the combined string resolves relative to the site URL.
-            var requestString = ALTEVEL.SharePoint.Core.AESolution.AESites.GetSiteRelativeUrl(spContext.Web) + httpContext.Request.Url.PathAndQuery.TrimStart(new[] { '/' });
+            // The request path is server-relative (it already holds the site's path), so it
+            // resolves against the site URL's host as it is.
+            var requestString = httpContext.Request.Url.PathAndQuery;
 
             var url = new Uri(new Uri(requestUrl), requestString);
 

@@ -111,16 +111,16 @@ namespace ALTEVEL.SharePoint.Core.AEUtilities
                     products.Add("35466B1A-B17B-4DFB-A703-F74E2A1F5F5E", Editions.ProjectServer2013);
                     products.Add("BC7BAF08-4D97-462C-8411-341052402E71", Editions.ProjectServer2013Trial);
                     products.Add("D6B57A0D-AE69-4A3E-B031-1F993EE52EDC", Editions.MicrosoftOfficeWebAppsServer2013);
-                    // Hashtable.Add throws on a key already present, so entries after this point
-                    // must use keys not added earlier.
-                    products.Add("9FF54EBC-8C12-47D7-854F-3865D4BE8118", Editions.SharePointFoundation2016);
-                    products.Add("C5D855EE-F32B-4A1C-97A8-F0A28CE02F9C", Editions.SharePointServer2016Standard);
-                    products.Add("CBF97833-C73A-4BAF-9ED3-D47B3CFF51BE", Editions.SharePointServer2016StandardTrial);
-                    products.Add("B7D84C2B-0754-49E4-B7BE-7EE321DCE0A9", Editions.SharePointServer2016Enterprise);
-                    products.Add("298A586A-E3C1-42F0-AFE0-4BCFDC2E7CD0", Editions.SharePointServer2016EnterpriseTrial);
-                    products.Add("35466B1A-B17B-4DFB-A703-F74E2A1F5F5E", Editions.ProjectServer2016);
-                    products.Add("BC7BAF08-4D97-462C-8411-341052402E71", Editions.ProjectServer2016Trial);
-                    products.Add("D6B57A0D-AE69-4A3E-B031-1F993EE52EDC", Editions.MicrosoftOfficeWebAppsServer2016);
+                    // These ids are the 2013 ones again: Hashtable.Add would throw on them, so the
+                    // indexer sets them (same base editions).
+                    products["9FF54EBC-8C12-47D7-854F-3865D4BE8118"] = Editions.SharePointFoundation2016;
+                    products["C5D855EE-F32B-4A1C-97A8-F0A28CE02F9C"] = Editions.SharePointServer2016Standard;
+                    products["CBF97833-C73A-4BAF-9ED3-D47B3CFF51BE"] = Editions.SharePointServer2016StandardTrial;
+                    products["B7D84C2B-0754-49E4-B7BE-7EE321DCE0A9"] = Editions.SharePointServer2016Enterprise;
+                    products["298A586A-E3C1-42F0-AFE0-4BCFDC2E7CD0"] = Editions.SharePointServer2016EnterpriseTrial;
+                    products["35466B1A-B17B-4DFB-A703-F74E2A1F5F5E"] = Editions.ProjectServer2016;
+                    products["BC7BAF08-4D97-462C-8411-341052402E71"] = Editions.ProjectServer2016Trial;
+                    products["D6B57A0D-AE69-4A3E-B031-1F993EE52EDC"] = Editions.MicrosoftOfficeWebAppsServer2016;
                 }
                 return products;
             }
