@@ -53,8 +53,12 @@ namespace ExampleHost
         }
 
         /// <summary>Runs code inside the application's AppDomain, where the farm lives (e.g. to read it after a request).
-        /// The delegate and the result cross AppDomains: use a lambda capturing only serializable values.</summary>
+        /// The delegate and the result cross AppDomains: use a lambda capturing nothing (C# closures are not serializable)
+        /// and a serializable result; hand values in through the overload's argument.</summary>
         public T Run<T>(Func<T> code) { return code(); }
+
+        /// <summary>As <see cref="Run{T}(Func{T})"/>, with a serializable argument for the code.</summary>
+        public T Run<TArg, T>(Func<TArg, T> code, TArg arg) { return code(arg); }
 
         public override object InitializeLifetimeService() { return null; }
 
@@ -68,6 +72,14 @@ namespace ExampleHost
                 string file = Path.Combine(callerDirectory, new AssemblyName(e.Name).Name + ".dll");
                 return File.Exists(file) ? Assembly.Load(File.ReadAllBytes(file)) : null;
             };
+            Reset();
+        }
+
+        /// <summary>Sets the farm up afresh, as on start (e.g. between tests): personalization, farm, site, features, navigation.</summary>
+        public void Reset()
+        {
+            ((System.Collections.IDictionary)typeof(Microsoft.SharePoint.WebPartPages.PersonalizationStore)
+                .GetField("values", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
             SPStandIn.ResetFarm();
             SPStandIn.SetBuildVersion("15.0.4569.1000");
             Assembly core = typeof(FeatureMainEventReceiver).Assembly, webPart = typeof(WebPartMain).Assembly;

@@ -34,7 +34,9 @@ namespace ExampleHost
 
         public HostResponse Run()
         {
-            HttpRuntime.ProcessRequest(this);
+            // On a thread of its own: when a page catches Response.End's ThreadAbortException, Mono leaves the abort
+            // pending on the thread, to strike after the request; it must not strike the caller.
+            new Thread(() => HttpRuntime.ProcessRequest(this)) { IsBackground = true }.Start();
             done.WaitOne(TimeSpan.FromMinutes(2));
             response.Body = output.ToArray();
             return response;

@@ -138,9 +138,15 @@ namespace Telerik.Web.UI
 
     protected override HtmlTextWriterTag TagKey { get { return HtmlTextWriterTag.Div; } }
 
+    // Binds in PreRender, after the page's own handlers (e.g. a tool pane's SyncChanges after Apply) ran.
+    public void Rebind()
+    {
+      bindPending = true;
+    }
+
     // Asks for data and builds the items from it. DataTable rows are bound through its DefaultView;
     // a string data source means no rows.
-    public void Rebind()
+    void Bind()
     {
       bindPending = false;
       NeedDataSource?.Invoke(this, new GridNeedDataSourceEventArgs());
@@ -155,7 +161,7 @@ namespace Telerik.Web.UI
 
     public override void DataBind()
     {
-      Rebind();
+      Bind();
     }
 
     // Rebuilds the items from view state now, so ItemCreated comes before postback data and events.
@@ -176,7 +182,7 @@ namespace Telerik.Web.UI
     protected override void OnPreRender(EventArgs e)
     {
       if (bindPending || ViewState["Rows"] == null)
-        Rebind();
+        Bind();
       base.OnPreRender(e);
     }
 

@@ -78,6 +78,15 @@ namespace Torvatec.WebPart.Aeme.F.WebPartMain.Class
             get { return input.Text; }
             set { input.Text = value; }
         }
+
+        // Mono indents the textarea's text after its leading line break, and a browser posts those tabs back as text.
+        protected override void RenderChildren(HtmlTextWriter writer)
+        {
+            int indent = writer.Indent;
+            writer.Indent = 0;
+            base.RenderChildren(writer);
+            writer.Indent = indent;
+        }
     }
 
     internal class AEPropertyDropDown : AEPropertyControl<DropDownList>
