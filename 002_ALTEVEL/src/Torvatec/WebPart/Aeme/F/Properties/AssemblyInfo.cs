@@ -7,6 +7,7 @@ using Torvatec.WebPart.Aeme.F.Class.Base;
 [assembly: AssemblyCompany("Torvatec")]
 [assembly: AssemblyProduct("Torvatec.WebPart.AEME.F")]
 [assembly: AssemblyCopyright("Copyright (c) Torvatec")]
+[assembly: AssemblyTrademark("AEME")]
 [assembly: AssemblyVersion("1.0.0.0")]
 [assembly: AssemblyFileVersion("1.0.0.1")]
 [assembly: AssemblyInformationalVersion("1.0.0.0")]
