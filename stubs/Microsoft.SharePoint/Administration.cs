@@ -11,7 +11,7 @@ namespace Microsoft.SharePoint.Administration
 {
     public enum TraceSeverity { Unexpected = 10, High = 20, Verbose = 100 }
     public enum EventSeverity { Error = 40, Warning = 50, Information = 80 }
-    public enum SPServerRole { Application = 2, SingleServer = 3 }
+    public enum SPServerRole { WebFrontEnd = 1, Application = 2, SingleServer = 3 }
     public enum SPObjectStatus { Online, Disabled, Offline, Unprovisioning, Provisioning, Upgrading }
     public enum SPSolutionDeploymentState { NotDeployed, GlobalDeployed, WebApplicationDeployed, GlobalAndWebApplicationDeployed }
 
@@ -72,7 +72,7 @@ namespace Microsoft.SharePoint.Administration
         internal SPAdministrationWebApplication(SPOutboundMailServiceInstance mail) { OutboundMailServiceInstance = mail; }
         public static SPAdministrationWebApplication Local => SPFarm.Local.AdministrationWebApplication;
         public SPOutboundMailServiceInstance OutboundMailServiceInstance { get; }
-        public string OutboundMailSenderAddress { get; } = "";
+        public string OutboundMailSenderAddress { get; set; } = "";
     }
 
     public class SPOutboundMailServiceInstance

@@ -11,6 +11,7 @@
 //   AddField(SPList list, string internalName) -> SPField
 //   AddView(SPList list, string title) -> Guid             id for list.Views[id]
 //   AddWorkflowTemplate(SPWeb web, Guid baseId, string name, string instantiationUrl) -> SPWorkflowTemplate
+//   AddServer(string address, SPServerRole role)           a server of the farm (SPFarm.Local.Servers)
 //   AddLanguage(SPWeb web, int lcid)                       a supported UI culture of the web (SupportedUICultures)
 //   GetValue(SPUserResource resource, int lcid) -> string  the value set for that culture (null when none)
 //   ActivateFeature(object parent, Guid featureId, Guid solutionId) -> SPFeatureReceiverProperties (parent: SPSite or SPWeb)
@@ -92,6 +93,8 @@ namespace Microsoft.SharePoint
             web.WorkflowTemplates.L.Add(template);
             return template;
         }
+
+        public static void AddServer(string address, SPServerRole role) => SPFarm.Local.Servers.L.Add(new SPServer(address, role));
 
         public static void AddLanguage(SPWeb web, int lcid) => web.UICultures.Add(new CultureInfo(lcid));
 
