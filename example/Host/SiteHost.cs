@@ -78,10 +78,7 @@ namespace ExampleHost
         /// <summary>Sets the farm up afresh, as on start (e.g. between tests): personalization, farm, site, features, navigation.</summary>
         public void Reset()
         {
-            ((System.Collections.IDictionary)typeof(Microsoft.SharePoint.WebPartPages.PersonalizationStore)
-                .GetField("values", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
             SPStandIn.ResetFarm();
-            SPStandIn.SetBuildVersion("15.0.4569.1000");
             Assembly core = typeof(FeatureMainEventReceiver).Assembly, webPart = typeof(WebPartMain).Assembly;
             var coreInfo = new Torvatec.Core.SharePoint.F.General.SolutionInfo(core, "AnTorvatecCore");
             var webPartInfo = new ALTEVEL.SharePoint.Core.AEUtilities.SolutionInfo(webPart, "Torvatec.WebPart.Aeme.F");
@@ -106,9 +103,15 @@ namespace ExampleHost
             // The sample navigation, as the data source editor part saves it: on the web part and in the root web's property bag.
             string navigation = File.ReadAllText(Path.Combine(HttpRuntime.AppDomainAppPath, "App_Data", "navigation.xml"));
             Microsoft.SharePoint.WebPartPages.PersonalizationStore.Set(WebPartId, "PropertyDataSource", navigation);
-            Type properties = webPart.GetType("Torvatec.WebPart.Aeme.F.WebPartMain.Class.AEProperties", true);
+            SaveProperty(WebPartId, "DataSourceConfig", navigation);
+        }
+
+        /// <summary>Saves a web part's setting in the root web's property bag through the code's own (internal) AEProperties.Save.</summary>
+        public void SaveProperty(string webPartId, string key, string value)
+        {
+            Type properties = typeof(WebPartMain).Assembly.GetType("Torvatec.WebPart.Aeme.F.WebPartMain.Class.AEProperties", true);
             properties.GetMethod("Save", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] {
-                site.RootWeb, Enum.Parse(properties.GetNestedType("PropertyKey", BindingFlags.NonPublic), "DataSourceConfig"), WebPartId, navigation });
+                new SPSite("http://" + authority + "/").RootWeb, Enum.Parse(properties.GetNestedType("PropertyKey", BindingFlags.NonPublic), key), webPartId, value });
         }
 
         static KeyValuePair<SPFeatureReceiver, SPFeatureReceiverProperties> Feature(SPFeatureReceiver receiver, SPSite site, Guid featureId, Guid solutionId)

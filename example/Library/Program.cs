@@ -27,10 +27,9 @@ namespace ExampleLibrary
 
         static void Main()
         {
-            // The farm: SharePoint 2013, a site collection with the current user as site admin, the core solution deployed.
+            // The farm (SharePoint 2013 unless SP_BUILD_VERSION says otherwise), a site collection with the current user as site admin, the core solution deployed.
             if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("SP_ULS_LOG")))
                 Environment.SetEnvironmentVariable("SP_ULS_LOG", Path.Combine(Path.GetTempPath(), "library-example-uls.log"));
-            SPStandIn.SetBuildVersion("15.0.4569.1000");
             SPSite site = SPStandIn.CreateSite("http://127.0.0.1/");
             SPStandIn.SignIn(site, SPStandIn.AddUser(site, Environment.UserName, true));
             var core = new SolutionInfo(typeof(FeatureMainEventReceiver).Assembly, "AnTorvatecCore");

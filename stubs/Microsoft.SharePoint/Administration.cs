@@ -72,7 +72,7 @@ namespace Microsoft.SharePoint.Administration
         internal SPAdministrationWebApplication(SPOutboundMailServiceInstance mail) { OutboundMailServiceInstance = mail; }
         public static SPAdministrationWebApplication Local => SPFarm.Local.AdministrationWebApplication;
         public SPOutboundMailServiceInstance OutboundMailServiceInstance { get; }
-        public string OutboundMailSenderAddress { get; set; } = "";
+        public string OutboundMailSenderAddress { get; } = "";
     }
 
     public class SPOutboundMailServiceInstance
@@ -88,7 +88,7 @@ namespace Microsoft.SharePoint.Administration
         public Guid Id => SolutionId;
         public string DisplayName { get; }
         public bool Deployed { get; }
-        public SPObjectStatus Status => SPObjectStatus.Online;
+        public SPObjectStatus Status { get; internal set; } = SPObjectStatus.Online;
         public SPSolutionDeploymentState DeploymentState => Deployed ? SPSolutionDeploymentState.GlobalDeployed : SPSolutionDeploymentState.NotDeployed;
     }
 

@@ -166,7 +166,7 @@ namespace Microsoft.SharePoint
         public string Name { get; set; }
         public SPUserResource NameResource { get; } = new SPUserResource();
         public SPList ParentList { get; }
-        public string DisplayFormUrl => "";
+        public string DisplayFormUrl { get; set; } = "";
         public SPWorkflowAssociationCollection WorkflowAssociations { get; } = new SPWorkflowAssociationCollection();
         public void Update() { }
         public void Delete() => ParentList?.ContentTypes.L.Remove(this);

@@ -33,7 +33,7 @@ namespace Microsoft.SharePoint
         public SPUser CurrentUser => Site.SignedIn;
         public bool UserIsSiteAdmin => CurrentUser != null && CurrentUser.IsSiteAdmin;
         public bool UserIsWebAdmin => DoesUserHavePermissions(SPBasePermissions.ManageWeb);
-        public uint Language { get; } = 1033;
+        public uint Language { get; internal set; } = 1033;
         public bool IsMultilingual => UICultures.Count > 0;
         public IEnumerable<CultureInfo> SupportedUICultures => UICultures;
         public Hashtable AllProperties { get; } = new Hashtable();

@@ -25,7 +25,11 @@ namespace Microsoft.SharePoint
 {
     public static class SPStandIn
     {
-        public static void ResetFarm() => SPFarm.Local = new SPFarm();
+        public static void ResetFarm()
+        {
+            SPFarm.Local = new SPFarm();
+            Microsoft.SharePoint.WebPartPages.PersonalizationStore.Clear();
+        }
 
         public static void SetBuildVersion(string version) => SPFarm.Local.BuildVersion = new Version(version);
 

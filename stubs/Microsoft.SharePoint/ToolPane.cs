@@ -130,6 +130,11 @@ namespace Microsoft.SharePoint.WebPartPages
             }
         }
 
+        internal static void Clear()
+        {
+            lock (values) values.Clear();
+        }
+
         public static object Get(string webPartId, string property)
         {
             lock (values) return values.TryGetValue(webPartId, out Dictionary<string, object> part) && part.TryGetValue(property, out object value) ? value : null;

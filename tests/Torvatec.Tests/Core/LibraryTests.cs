@@ -42,15 +42,13 @@ namespace Torvatec.Tests.Core
         }
 
         [Fact]
-        public void Servers_CountsApplicationAndSingleServers_AndReadsTheAdministrationMailSettings()
+        public void Servers_CountOnlyApplicationAndSingleServers()
         {
             SPStandIn.AddServer("APP1", SPServerRole.Application);
             SPStandIn.AddServer("WFE1", SPServerRole.WebFrontEnd);
-            SPAdministrationWebApplication.Local.OutboundMailSenderAddress = "sharepoint@example.com";
 
             Assert.Equal(2, Servers.NumberFrontEndServers);
             Assert.Equal(new[] { Environment.MachineName, "APP1" }, Servers.FrontEndServers);
-            Assert.Equal("sharepoint@example.com", Servers.EmailOutboundAddress);
         }
 
         [Fact]

@@ -68,14 +68,7 @@ namespace Torvatec.Tests.Host
             Host.Site.Run(a => { PersonalizationStore.Set(Id, (string)a[0], a[1]); return 0; }, new[] { property, value });
 
         /// <summary>A web part setting in the root web's property bag (key: an AEProperties.PropertyKey name), as the editor saves it.</summary>
-        protected void Bag(string webPartId, string key, string value) =>
-            Host.Site.Run(a =>
-            {
-                Type properties = typeof(WebPartMain).Assembly.GetType("Torvatec.WebPart.Aeme.F.WebPartMain.Class.AEProperties", true);
-                properties.GetMethod("Save", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] {
-                    new SPSite(HostFixture.Url).RootWeb, Enum.Parse(properties.GetNestedType("PropertyKey", BindingFlags.NonPublic), a[1]), a[0], a[2] });
-                return 0;
-            }, new[] { webPartId, key, value });
+        protected void Bag(string webPartId, string key, string value) => Host.Site.SaveProperty(webPartId, key, value);
 
         /// <summary>The signed-in user (the process's) as site administrator or not.</summary>
         protected void SiteAdmin(bool isAdmin) =>

@@ -1,5 +1,4 @@
 using System.Reflection;
-using Torvatec.WebPart.Aeme.F.Class.Base;
 
 // Read by SolutionInfo, the About editor part and the trace report (title, company, versions).
 [assembly: AssemblyTitle("AEME tiles navigation web part")]
@@ -11,4 +10,3 @@ using Torvatec.WebPart.Aeme.F.Class.Base;
 [assembly: AssemblyVersion("1.0.0.0")]
 [assembly: AssemblyFileVersion("1.0.0.1")]
 [assembly: AssemblyInformationalVersion("1.0.0.0")]
-[assembly: AEBaseAssemblyReleaseDate("01.12.2026")]
