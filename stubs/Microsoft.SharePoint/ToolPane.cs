@@ -1,5 +1,5 @@
 // Stands in for SharePoint's tool pane and web part personalization: in edit mode it hosts the web parts' editor parts
-// (setting what Mono's missing EditorZone would set) and keeps each web part's [Personalizable] values per web part ID.
+// (setting what Mono's missing EditorZone would set) and a property grid, and keeps each web part's [Personalizable] values per web part ID.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -30,7 +30,7 @@ namespace Microsoft.SharePoint.WebPartPages
             manager.SetDisplayMode(WebPartManager.EditDisplayMode);
             foreach (WebPart part in parts)
             {
-                EditorPartCollection editors = part.CreateEditorParts();
+                EditorPartCollection editors = new EditorPartCollection(part.CreateEditorParts(), new[] { new PropertyGrid(part) });
                 foreach (EditorPart editor in editors)
                 {
                     typeof(EditorPart).GetField("webPartToEdit", Hidden).SetValue(editor, part);
@@ -113,6 +113,46 @@ namespace Microsoft.SharePoint.WebPartPages
                 if (child is WebPart part) yield return part;
                 else foreach (WebPart inner in WebPartsIn(child)) yield return inner;
             }
+        }
+    }
+
+    // The tool pane's property grid (Mono has no PropertyGridEditorPart): a text box for each WebBrowsable string
+    // property of the web part, labelled with its WebDisplayName.
+    class PropertyGrid : EditorPart
+    {
+        readonly Dictionary<PropertyInfo, TextBox> boxes = new Dictionary<PropertyInfo, TextBox>();
+
+        public PropertyGrid(WebPart part)
+        {
+            ID = "PropertyGrid";
+            Title = "Miscellaneous";
+            foreach (PropertyInfo property in part.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => p.PropertyType == typeof(string)
+                && p.CanWrite && p.GetCustomAttribute<WebBrowsableAttribute>(true)?.Browsable == true))
+                boxes[property] = new TextBox { ID = property.Name };
+        }
+
+        protected override void CreateChildControls()
+        {
+            foreach (var pair in boxes)
+            {
+                Panel row = new Panel();
+                row.Controls.Add(new Label { Text = HttpUtility.HtmlEncode(pair.Key.GetCustomAttribute<WebDisplayNameAttribute>(true)?.DisplayName ?? pair.Key.Name), AssociatedControlID = pair.Value.ID });
+                row.Controls.Add(pair.Value);
+                Controls.Add(row);
+            }
+        }
+
+        public override bool ApplyChanges()
+        {
+            EnsureChildControls();
+            foreach (var pair in boxes) pair.Key.SetValue(WebPartToEdit, pair.Value.Text);
+            return true;
+        }
+
+        public override void SyncChanges()
+        {
+            EnsureChildControls();
+            foreach (var pair in boxes) pair.Value.Text = (string)pair.Key.GetValue(WebPartToEdit);
         }
     }
 
