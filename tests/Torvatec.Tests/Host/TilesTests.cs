@@ -103,6 +103,8 @@ namespace Torvatec.Tests.Host
         {
             string html = Get(Tiles(Get("/Default.aspx"))[1].Split('|')[1]);
 
+            // The view's own script manager writes its scripts inside the form, not before the document.
+            Assert.StartsWith("<!DOCTYPE html>", html);
             Assert.Contains("<h2>Departments</h2>", html);
             Assert.Equal(new[]
             {

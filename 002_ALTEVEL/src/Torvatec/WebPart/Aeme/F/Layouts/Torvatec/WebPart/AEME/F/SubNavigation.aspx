@@ -6,6 +6,7 @@
 </head>
 <body>
     <form id="formSubNavigation" runat="server">
+        <asp:ScriptManager ID="ScriptManager" runat="server" />
         <h2><asp:Literal ID="litPageTitleArea" runat="server" Visible="false" /></h2>
         <asp:Literal ID="LiteralErrorMessage" runat="server" />
         <asp:PlaceHolder ID="PlaceHolderControls" runat="server" />
