@@ -25,8 +25,8 @@ namespace Torvatec.Tests.Altevel
 
             SPContentType task = docs.ContentTypes.Single();
             Assert.Equal("Task", task.Name);
-            Assert.Equal("/sites/a/Lists/Docs/NewForm.aspx?ContentTypeId=" + task.Id + "&Source=/back", AELists.ListItemFormUrl(task, PAGETYPE.PAGE_NEWFORM, "/back"));
-            Assert.Equal("/sites/a/Lists/Docs/DispForm.aspx?ID=4&Source=/back", AELists.ListItemFormUrl(docs, 4, PAGETYPE.PAGE_DISPLAYFORM, "/back"));
+            Assert.Equal("/sites/a/Lists/Docs/NewForm.aspx?ContentTypeId=" + task.Id + "&Source=%2fback", AELists.ListItemFormUrl(task, PAGETYPE.PAGE_NEWFORM, "/back"));
+            Assert.Equal("/sites/a/Lists/Docs/DispForm.aspx?ID=4&Source=%2fback", AELists.ListItemFormUrl(docs, 4, PAGETYPE.PAGE_DISPLAYFORM, "/back"));
             Assert.Equal(new[] { "Status" }, docs.Views[view].ViewFields);
             SPEventReceiverDefinition receiver = docs.EventReceivers.Single();
             Assert.Equal((typeof(AELists).Assembly.FullName, "X.Receiver", "Added", SPEventReceiverType.ItemAdded, 100, SPEventReceiverSynchronization.Synchronous),
@@ -42,9 +42,9 @@ namespace Torvatec.Tests.Altevel
         }
 
         [Theory]
-        [InlineData(PAGETYPE.PAGE_DISPLAYFORMDIALOG, "/Lists/Docs/DispForm.aspx?ContentTypeId={0}&Source=/back&IsDlg=1")]
-        [InlineData(PAGETYPE.PAGE_EDITFORMDIALOG, "/Lists/Docs/EditForm.aspx?ContentTypeId={0}&Source=/back&IsDlg=1")]
-        [InlineData(PAGETYPE.PAGE_NEWFORMDIALOG, "/Lists/Docs/NewForm.aspx?ContentTypeId={0}&Source=/back&IsDlg=1")]
+        [InlineData(PAGETYPE.PAGE_DISPLAYFORMDIALOG, "/Lists/Docs/DispForm.aspx?ContentTypeId={0}&Source=%2fback&IsDlg=1")]
+        [InlineData(PAGETYPE.PAGE_EDITFORMDIALOG, "/Lists/Docs/EditForm.aspx?ContentTypeId={0}&Source=%2fback&IsDlg=1")]
+        [InlineData(PAGETYPE.PAGE_NEWFORMDIALOG, "/Lists/Docs/NewForm.aspx?ContentTypeId={0}&Source=%2fback&IsDlg=1")]
         [InlineData(PAGETYPE.PAGE_DIALOGVIEW, "")]
         public void ListItemFormUrl_DialogTypesOpenTheListFormWithIsDlg_AMissingFormGivesNone(PAGETYPE form, string expected)
         {

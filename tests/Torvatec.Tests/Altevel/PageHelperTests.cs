@@ -37,7 +37,7 @@ namespace Torvatec.Tests.Altevel
             Assert.True(scripts.IsStartupScriptRegistered(typeof(Page), "RaldaDex_EnsureSubmissionCall"));
             Assert.Equal(new[] { "JQuery library loaded : jquery-1.11.3.js", "Load and register java script with key app : /app.js", "EnsureSubmissionCall : _spBodyOnLoadFunctionNames" }, Messages());
             Assert.True(AECommonOps.IsDialog(page));
-            Assert.Equal(Layouts + Asm + "/RedirectHandler.aspx?AERedirect=/x.aspx&AETarget=Main", AECommonOps.RedirectUrl("/x.aspx", Target.Main));
+            Assert.Equal(Layouts + Asm + "/RedirectHandler.aspx?AERedirect=%2fx.aspx%3fa%3d1%26b%3d2&AETarget=Main", AECommonOps.RedirectUrl("/x.aspx?a=1&b=2", Target.Main));
             Assert.Equal(Layouts + "STYLES/Part/a.css", new AESites("Part").GetStyleFromSiteLayout("a.css"));
             Assert.Equal(Layouts + "images/" + Asm + "/AELogo32x32.gif", AEPictures.TorvatecInternal(page, AEPictures.Internals.Logo, AEPictures.ImageSize.Middle32Pixel));
             Assert.Equal(Layouts + "images/" + Asm + "/Help16x16.png", AEPictures.HelpIcon);
@@ -54,6 +54,17 @@ namespace Torvatec.Tests.Altevel
             Assert.True(page.ClientScript.IsStartupScriptRegistered(typeof(AEScripts), "k"));
             Assert.Equal("Load and register java script with key k : if (a &lt; b) go();", Messages().Single());
             Assert.Contains("<td>Load and register java script with key k</td><td>if (a &lt; b) go();</td>", trace.GetLog);
+        }
+
+        [Fact]
+        public void Trace_WithoutTheFlag_GivesAnEmptyReport()
+        {
+            Open("http://127.0.0.1/Pages/home.aspx");
+            var trace = new AETrace(WebPartAssembly, "Torvatec.WebPart.Aeme.F");
+
+            Assert.False(trace.IsEnabled);
+            Assert.Contains("<h3>Trace Log Report [" + Asm + "]</h3>", trace.GetLog);
+            Assert.EndsWith("</tr></table>", trace.GetLog);
         }
 
         [Fact]
@@ -100,16 +111,16 @@ namespace Torvatec.Tests.Altevel
         [Fact]
         public void UrlAddRequestParameter_ToTheRequest_OverwritesAndAppends()
         {
-            Page page = Open("http://127.0.0.1/p.aspx?a=1");
+            Page page = Open("http://127.0.0.1/p.aspx?a=1&c=4");
 
-            Assert.Equal(new Uri("http://127.0.0.1/p.aspx?a=2&b=3"), new Uri(AECommonOps.UrlAddRequestParameter(page, new Dictionary<string, string> { { "a", "2" }, { "b", "3" } })));
-            Assert.Equal("http://127.0.0.1/p.aspx?a=1", AECommonOps.UrlAddRequestParameter(page, null));
-            Assert.Equal("/land.aspx?source=/p.aspx?a=1", AECommonOps.UrlAddRedirectSourceToLandingPage(page, "/land.aspx"));
+            Assert.Equal(new Uri("http://127.0.0.1/p.aspx?a=2&c=4&b=3"), new Uri(AECommonOps.UrlAddRequestParameter(page, new Dictionary<string, string> { { "a", "2" }, { "b", "3" } })));
+            Assert.Equal("http://127.0.0.1/p.aspx?a=1&c=4", AECommonOps.UrlAddRequestParameter(page, null));
+            Assert.Equal("/land.aspx?source=%2fp.aspx%3fa%3d1%26c%3d4", AECommonOps.UrlAddRedirectSourceToLandingPage(page, "/land.aspx"));
         }
 
         [Theory]
-        [InlineData("/p.aspx", "/p.aspx?k=a&amp;b&m=1")]
-        [InlineData("/p.aspx?x=1", "/p.aspx?x=1&k=a&amp;b&m=1")]
+        [InlineData("/p.aspx", "/p.aspx?k=a%26b&m=1")]
+        [InlineData("/p.aspx?x=1", "/p.aspx?x=1&k=a%26b&m=1")]
         [InlineData("", "")]
         public void UrlAddRequestParameter_ToAUrl_StartsOrContinuesTheQuery(string url, string expected) =>
             Assert.Equal(expected, AECommonOps.UrlAddRequestParameter(url, new Dictionary<string, string> { { "k", "a&b" }, { "m", "1" } }));
@@ -121,9 +132,9 @@ namespace Torvatec.Tests.Altevel
         public void RemoveHtmlTags_DropsEverythingBetweenBrackets(string html, string text) => Assert.Equal(text, AECommonOps.RemoveHtmlTags(html));
 
         [Theory]
-        [InlineData(true, "javascript:RaldaDex_ModalDialogWithRefresh('T', '/u')")]
-        [InlineData(false, "javascript:RaldaDex_ModalDialog('T', '/u')")]
-        public void ModalDialogLink_CallsTheCoreScript(bool refresh, string link) => Assert.Equal(link, AECommonOps.ModalDialogLink("/u", "T", refresh));
+        [InlineData(true, "javascript:RaldaDex_ModalDialogWithRefresh('Bob\\u0027s list', '/u')")]
+        [InlineData(false, "javascript:RaldaDex_ModalDialog('Bob\\u0027s list', '/u')")]
+        public void ModalDialogLink_CallsTheCoreScript(bool refresh, string link) => Assert.Equal(link, AECommonOps.ModalDialogLink("/u", "Bob's list", refresh));
 
         [Fact]
         public void Localize_ReadsTheCallersResource_InTheSiteLanguages()
@@ -177,6 +188,12 @@ namespace Torvatec.Tests.Altevel
             Assert.Contains("<div class=\"raldadex-UIMsg\">\n\t\t<b>saved</b>", html);
             Assert.Contains("<div class=\"raldadex-UIMsgException\">\n\t\tDetails: boom | ", html);
             Assert.EndsWith("</div>To request support contact us under help@example.test;", html);
+
+            // A visitor who is no site administrator sees the exception's message, encoded, and nothing more.
+            SPStandIn.SignIn(Site, SPStandIn.AddUser(Site, "visitor", false));
+            messages = new AEDialogMessage();
+            messages.AddMessage(Severity.Error, "failed", new InvalidOperationException("a < b"));
+            Assert.Contains("<div class=\"raldadex-UIMsgException\">\n\t\tDetails: a &lt; b\n\t</div>", messages.GetOutputDataHtml(Open("http://127.0.0.1/p.aspx")));
         }
 
         [Theory]

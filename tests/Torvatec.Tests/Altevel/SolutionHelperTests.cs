@@ -73,10 +73,11 @@ namespace Torvatec.Tests.Altevel
         }
 
         [Theory]
-        [InlineData("15.0", "16.0", SPVersion.BaseEdition.Enterprise, "B7D84C2B-0754-49E4-B7BE-7EE321DCE0A9")]
-        [InlineData("15.0", "16.0", SPVersion.BaseEdition.Standard, "9FF54EBC-8C12-47D7-854F-3865D4BE8118", "CBF97833-C73A-4BAF-9ED3-D47B3CFF51BE")]
+        [InlineData("15.0", "15.0", SPVersion.BaseEdition.Enterprise, "B7D84C2B-0754-49E4-B7BE-7EE321DCE0A9")]
+        [InlineData("15.0", "15.0", SPVersion.BaseEdition.Standard, "9FF54EBC-8C12-47D7-854F-3865D4BE8118", "CBF97833-C73A-4BAF-9ED3-D47B3CFF51BE")]
         [InlineData("14.0", "14.0", SPVersion.BaseEdition.Enterprise, "D5595F62-449B-4061-B0B2-0CBAD410BB51")]
-        [InlineData("15.0", "16.0", SPVersion.BaseEdition.Foundation, "35466B1A-B17B-4DFB-A703-F74E2A1F5F5E")]
+        [InlineData("16.0", "16.0", SPVersion.BaseEdition.Standard, "C5D855EE-F32B-4A1C-97A8-F0A28CE02F9C")]
+        [InlineData("15.0", "15.0", SPVersion.BaseEdition.Foundation, "35466B1A-B17B-4DFB-A703-F74E2A1F5F5E")]
         public void SPVersion_GetInstalledEdition_TakesTheHighestProductInTheHiveOfTheBuild(string build, string hive, SPVersion.BaseEdition edition, params string[] products)
         {
             SPStandIn.SetBuildVersion(build + ".0.0");

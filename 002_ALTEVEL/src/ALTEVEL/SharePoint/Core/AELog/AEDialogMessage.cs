@@ -165,9 +165,10 @@ namespace ALTEVEL.SharePoint.Core.AELog
                         {
                             writer.AddAttribute(HtmlTextWriterAttribute.Class, "raldadex-UIMsgException");
                             writer.RenderBeginTag(HtmlTextWriterTag.Div);
-                            // Exception details are written without encoding; the inner exception
-                            // appears through its ToString.
-                            writer.Write(AELocalize.GetLocalizedValuesFromCore("UIMsgDetails") + ": " + Exception.Message + " | " + Exception.StackTrace + " | " + Exception.InnerException + " | " + Exception.Source);
+                            // Exception details are HTML-encoded; the stack trace, inner exception and
+                            // source are shown to site administrators only.
+                            bool showInternals = Microsoft.SharePoint.SPContext.Current != null && Microsoft.SharePoint.SPContext.Current.Web.UserIsSiteAdmin;
+                            writer.Write(AELocalize.GetLocalizedValuesFromCore("UIMsgDetails") + ": " + HttpUtility.HtmlEncode(Exception.Message + (showInternals ? " | " + Exception.StackTrace + " | " + Exception.InnerException + " | " + Exception.Source : string.Empty)));
                             writer.RenderEndTag();
                         }
 

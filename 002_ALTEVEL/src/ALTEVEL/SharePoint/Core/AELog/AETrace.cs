@@ -73,13 +73,13 @@ namespace ALTEVEL.SharePoint.Core.AELog
                 this.IsEnabled = false;
             }
 
-            // With tracing off, the buffer, assembly and timer stay null, so GetLog would fail on
-            // the null assembly.
+            // The assembly is kept either way, so GetLog gives an empty report with tracing off;
+            // the buffer and timer stay null then.
+            this.targetAssembly = targetAssembly;
             if (this.IsEnabled)
             {
                 // Start from an empty buffer so appended rows begin clean.
                 this.traceStringBuilder = string.Empty;
-                this.targetAssembly = targetAssembly;
 
                 // assnd soliution info
                 this.solutionInfo = new AEUtilities.SolutionInfo(this.targetAssembly, targetNamespace);

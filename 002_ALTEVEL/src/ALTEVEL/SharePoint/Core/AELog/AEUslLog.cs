@@ -15,7 +15,8 @@ namespace ALTEVEL.SharePoint.Core.AELog
 
         public AEUslLog LogSerivce(string assemblyName)
         {
-            if (logSerivce == null)
+            // A cached logger of another area is replaced, so each caller logs under its own name.
+            if (logSerivce == null || logSerivce.areaName != assemblyName)
             {
                 logSerivce = new AEUslLog(assemblyName);
             }

@@ -65,8 +65,8 @@ namespace ALTEVEL.SharePoint.Core.AESolution
 
             if (urlForm != null)
             {
-                // Redirect URL goes in as it is, without encoding.
-                string formUrl = string.Format("{0}?ContentTypeId={1}&Source={2}", urlForm.ServerRelativeUrl, listContentType.Id, redirectUrl);
+                // The redirect URL is URL-encoded, so its own query stays in the Source value.
+                string formUrl = string.Format("{0}?ContentTypeId={1}&Source={2}", urlForm.ServerRelativeUrl, listContentType.Id, System.Web.HttpUtility.UrlEncode(redirectUrl));
 
                 if (param.Count == 0)
                 {
@@ -91,9 +91,9 @@ namespace ALTEVEL.SharePoint.Core.AESolution
         /// <returns>Tthe Formular URL</returns>
         public static string ListItemFormUrl(SPList list, int itemId, PAGETYPE form, string redirectUrl)
         {
-            // The redirect URL is not encoded, so a value with & or ? changes the query.
+            // The redirect URL is URL-encoded, so its own query stays in the Source value.
             string formUrl = list.Forms[form].ServerRelativeUrl;
-            string url = string.Format("{0}?ID={1}&Source={2}", formUrl, itemId, redirectUrl);
+            string url = string.Format("{0}?ID={1}&Source={2}", formUrl, itemId, System.Web.HttpUtility.UrlEncode(redirectUrl));
             return url;
         }
 

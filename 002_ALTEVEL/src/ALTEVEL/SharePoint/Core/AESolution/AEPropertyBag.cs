@@ -193,9 +193,9 @@ namespace ALTEVEL.SharePoint.Core.AESolution
             foreach (System.Collections.DictionaryEntry entry in web.AllProperties)
             {
                 key = System.Convert.ToString(entry.Key);
-                // At site level the prefix is also the start of every web-level key on the root
-                // web, so those keys are removed too.
-                if (key.StartsWith(GetPropertyBagPrefix))
+                // At site level the prefix is also the start of the root web's web-level keys,
+                // which are kept.
+                if (key.StartsWith(GetPropertyBagPrefix) && !(this.level == StoreLevel.Site && key.StartsWith(string.Format("{0}_{1}_", "Torvatec.WebPart.AEME.F", web.ID))))
                     removingList.Add(entry.Key.ToString());
             }
 

@@ -95,9 +95,8 @@ namespace ALTEVEL.SharePoint.Core.AEUtilities
             }
 
             var isFirstRequestParameter = true;
-            // Matches any "?" followed later by "=", so a URL with a "?" but no "=" still gets a
-            // second "?" added.
-            var regexRequestParameter = @".*?[?].*?[=].*?";
+            // Any "?" means the address has a query already, even one without "=".
+            var regexRequestParameter = @".*?[?]";
             var regexMatch = Regex.Match(baseUrl, regexRequestParameter);
             if (regexMatch.Length > 0)
             {
@@ -115,12 +114,12 @@ namespace ALTEVEL.SharePoint.Core.AEUtilities
             {
                 if (isFirstRequestParameter)
                 {
-                    baseUrl = baseUrl + string.Format("?{0}={1}", param.Key, SPHttpUtility.HtmlEncode(param.Value));
+                    baseUrl = baseUrl + string.Format("?{0}={1}", param.Key, HttpUtility.UrlEncode(param.Value));
                     isFirstRequestParameter = false;
                 }
                 else
                 {
-                    baseUrl = baseUrl + string.Format("&{0}={1}", param.Key, SPHttpUtility.HtmlEncode(param.Value));
+                    baseUrl = baseUrl + string.Format("&{0}={1}", param.Key, HttpUtility.UrlEncode(param.Value));
                     isFirstRequestParameter = false;
                 }
             }
@@ -143,9 +142,8 @@ namespace ALTEVEL.SharePoint.Core.AEUtilities
         public static string UrlAddRedirectSourceToLandingPage(Page page, string landingUrl)
         {
             Dictionary<string, string> returnParameter = new Dictionary<string, string>();
-            // The value is HTML-encoded here and again inside UrlAddRequestParameter, so it is
-            // encoded twice.
-            returnParameter.Add("source", SPHttpUtility.HtmlEncode(AECommonOps.UrlServerRelativeQuery(page)));
+            // The value is URL-encoded once, inside UrlAddRequestParameter.
+            returnParameter.Add("source", AECommonOps.UrlServerRelativeQuery(page));
             return AECommonOps.UrlAddRequestParameter(landingUrl, returnParameter);
         }
 
@@ -192,13 +190,12 @@ namespace ALTEVEL.SharePoint.Core.AEUtilities
         {
             if (refreshParentAfterClose)
             {
-                // Title and URL are inserted between single quotes without escaping, so a quote in
-                // either breaks the script.
-                return "javascript:RaldaDex_ModalDialogWithRefresh('" + titleWindow + "', '" + url + "')";
+                // Title and URL are escaped for the script's single-quoted strings.
+                return "javascript:RaldaDex_ModalDialogWithRefresh('" + HttpUtility.JavaScriptStringEncode(titleWindow) + "', '" + HttpUtility.JavaScriptStringEncode(url) + "')";
             }
             else
             {
-                return "javascript:RaldaDex_ModalDialog('" + titleWindow + "', '" + url + "')";
+                return "javascript:RaldaDex_ModalDialog('" + HttpUtility.JavaScriptStringEncode(titleWindow) + "', '" + HttpUtility.JavaScriptStringEncode(url) + "')";
             }
         }
 
@@ -210,9 +207,9 @@ namespace ALTEVEL.SharePoint.Core.AEUtilities
         {
             var redirectHandlerUrl = ALTEVEL.SharePoint.Core.AESolution.AESites.GetFileFromCoreSiteLayout("RedirectHandler.aspx");
 
-            // The target URL is inserted as given, without encoding.
+            // The target URL is URL-encoded, so its own query stays in the AERedirect value.
             var fullTargetString = string.Format(CultureInfo.InvariantCulture, "{0}?AERedirect={1}&AETarget={2}",
-                redirectHandlerUrl, redirectTargetUrl, target
+                redirectHandlerUrl, HttpUtility.UrlEncode(redirectTargetUrl), target
             );
             return fullTargetString;
         }

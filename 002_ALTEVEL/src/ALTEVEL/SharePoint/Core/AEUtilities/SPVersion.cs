@@ -76,10 +76,11 @@ namespace ALTEVEL.SharePoint.Core.AEUtilities
         #region | Variables privées |
 
         /// <summary>
-        /// Built lazily on first access and shared by all callers; not guarded against concurrent
-        /// first use.
+        /// Built lazily on first access and shared by all callers; built under a lock, so a
+        /// concurrent first use waits for the full table.
         /// </summary>
         private static Hashtable products;
+        private static readonly object productsLock = new object();
 
         #endregion
 
@@ -89,6 +90,7 @@ namespace ALTEVEL.SharePoint.Core.AEUtilities
             {
                 // Keys are product GUID strings in upper case with no braces; the registry value
                 // must match this exact form to be found.
+                lock (productsLock)
                 if (products is null)
                 {
                     products = new Hashtable();
@@ -136,7 +138,7 @@ namespace ALTEVEL.SharePoint.Core.AEUtilities
             
             string registryKeyValue = string.Empty;
 
-            // Only 2010 and 2013 select a registry path; 2016 and any other build return an empty
+            // Each of 2010, 2013 and 2016 reads its own hive; any other build returns an empty
             // list, so the edition falls back to Foundation.
             switch (ProductVersionLong)
             {
@@ -144,7 +146,9 @@ namespace ALTEVEL.SharePoint.Core.AEUtilities
                     registryKeyValue = @"SOFTWARE\Microsoft\Shared Tools\Web Server Extensions\14.0\WSS\InstalledProducts\";
                     break;
                 case 2013:
-                    // The 2013 case reads the 16.0 hive, not 15.0.
+                    registryKeyValue = @"SOFTWARE\Microsoft\Shared Tools\Web Server Extensions\15.0\WSS\InstalledProducts\";
+                    break;
+                case 2016:
                     registryKeyValue = @"SOFTWARE\Microsoft\Shared Tools\Web Server Extensions\16.0\WSS\InstalledProducts\";
                     break;
                 default:
@@ -195,9 +199,11 @@ namespace ALTEVEL.SharePoint.Core.AEUtilities
         /// <summary>
         /// Méthode publique de retour des informations sur la version installée
         /// (pour plus de détails : SOFTWARE\Microsoft\Shared Tools\Web Server Extensions\14.0\WSS\InstalledProducts
-        /// pour SharePoint 2010 et
+        /// pour SharePoint 2010,
+        /// SOFTWARE\Microsoft\Shared Tools\Web Server Extensions\15.0\WSS\InstalledProducts
+        /// pour SharePoint 2013 et
         /// SOFTWARE\Microsoft\Shared Tools\Web Server Extensions\16.0\WSS\InstalledProducts
-        /// pour SharePoint 2013)
+        /// pour SharePoint 2016)
         /// </summary>
         /// <returns>une valeur de : BaseEdition</returns>
         public static BaseEdition GetInstalledEdition()
