@@ -167,6 +167,8 @@ namespace Microsoft.SharePoint
         public SPUserResource NameResource { get; } = new SPUserResource();
         public SPList ParentList { get; }
         public string DisplayFormUrl { get; set; } = "";
+        public string EditFormUrl { get; set; } = "";
+        public string NewFormUrl { get; set; } = "";
         public SPWorkflowAssociationCollection WorkflowAssociations { get; } = new SPWorkflowAssociationCollection();
         public void Update() { }
         public void Delete() => ParentList?.ContentTypes.L.Remove(this);

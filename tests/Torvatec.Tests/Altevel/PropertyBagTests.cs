@@ -85,6 +85,19 @@ namespace Torvatec.Tests.Altevel
         }
 
         [Fact]
+        public void XmlValidators_KeepTheirOwnResults()
+        {
+            Type validator = WebPartAssembly.GetType("Torvatec.WebPart.Aeme.F.Class.AEXmlValidator", true);
+            object Create(string xml) => Activator.CreateInstance(validator, BindingFlags.NonPublic | BindingFlags.Instance, null,
+                new[] { xml, Enum("Torvatec.WebPart.Aeme.F.Class.AEXmlValidator+InputType", "String") }, null);
+            object corrupt = Create("<Nav><Tile></Nav>"), valid = Create("<Nav />");
+
+            Assert.False((bool)Invoke(corrupt, "Validate"));
+            Assert.True((bool)Invoke(valid, "Validate"));
+            Assert.NotEmpty((System.Collections.ArrayList)Invoke(corrupt, "GetErrors"));
+        }
+
+        [Fact]
         public void AEProperties_KeepAValuePerWebPart_AndGiveNoStreamWhenEmpty()
         {
             Invoke(Properties, "Save", Web, PropertyKey("NavPosition"), "P1", "top");

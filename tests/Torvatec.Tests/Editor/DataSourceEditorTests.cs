@@ -101,6 +101,32 @@ namespace Torvatec.Tests.Editor
         }
 
         [Fact]
+        public void DeletingAnEntry_KeepsTheParentsOfTheEntriesBehindIt_AndItsOwnEntriesLoseTheirParent()
+        {
+            Personalize("PropertyDataSource", "<NewDataSet><Navigation><NavLevel>MainNavigation</NavLevel><NavType>DirectLink</NavType><InternalName>Home</InternalName></Navigation>"
+                + "<Navigation><NavLevel>MainNavigation</NavLevel><NavType>Navigation</NavType><InternalName>Teams</InternalName></Navigation>"
+                + "<Navigation><NavLevel>SubNavigation</NavLevel><NavType>DirectLink</NavType><NavParent>1</NavParent><InternalName>Wiki</InternalName></Navigation></NewDataSet>");
+            Open();
+
+            Post(G + "r0$DeleteButton", "Delete");
+            Assert.Equal(new[] { "Teams|&nbsp;|Top Level|&nbsp;", "Wiki|&nbsp;|Sub Level|Teams" }, Rows());
+            Post(G + "r0$DeleteButton", "Delete");
+            Assert.Equal(new[] { "Wiki|&nbsp;|Sub Level|&nbsp;" }, Rows());
+        }
+
+        [Fact]
+        public void ANewWebPart_SavesItsFirstEntry_ANavigationEntryWithItsSubNavigationLink()
+        {
+            Personalize("PropertyDataSource", null);
+            Open();
+            Insert("InternalName", "Teams", "Title", "Teams", "NavType", "Navigation");
+            Post(Apply, "Apply");
+
+            Assert.Contains("<Link>/_Layouts/Torvatec.WebPart.AEME.F/SubNavigation.aspx?AEMEConfig=Teams</Link>", Stored()[0]);
+            Assert.Equal("Teams|" + Sub + "?AEMEConfig=0&AEMESourceWebPartId=" + Id + "&color=|OpenInSamePageWrappedInDialog", Tiles(Get("/Default.aspx")).Single());
+        }
+
+        [Fact]
         public void Ok_SavesTheGridsXmlToTheWebPartAndToTheSitePropertyBag()
         {
             Open();

@@ -26,7 +26,7 @@ namespace Torvatec.Tests.Host
             Row(0, "Old", "Main", "DirectLink", "http://old.example/", enabled: false),
             Row(3, "Wiki", "Sub", "DirectLink", "http://wiki.example/", "NewPage", "0"),
             Row(1, "Apply", "Sub", "DirectLink", "/Apply.aspx?a=1", "Dialog", "0"),
-            Row(2, "Home", "Sub", "DirectLink", "http://home.example/", "MainPage", "0"),
+            Row(2, "Home", "Sub", "DirectLink", "http://home.example/?a=1&amp;b=2", "MainPage", "0"),
             Row(4, "More", "Sub", "Navigation", parent: "0"),
             Row(0, "Off", "Sub", "DirectLink", "http://off.example/", parent: "0", enabled: false),
             Row(5, "Elsewhere", "Sub", "DirectLink", "http://elsewhere.example/", parent: "1")) + "</NewDataSet>";
@@ -108,7 +108,7 @@ namespace Torvatec.Tests.Host
             Assert.Contains("<h2>Departments</h2>", html);
             Assert.Equal(new[]
             {
-                "Human resources|" + Sub + "?AEMERedirect=http://www.example.com/hr&AEMELaunchMode=MainPage|OpenInSamePage",
+                "Human resources|" + Sub + "?AEMERedirect=http%3a%2f%2fwww.example.com%2fhr&AEMELaunchMode=MainPage|OpenInSamePage",
                 "Finance|/Default.aspx?IsDlg=1&AEMEInitCall=false&AEMESourceWebPartId=" + Id + "&AEMEConfig=0|OpenInSamePage"
             }, Tiles(html));
             // Called from the metro navigation, first call: the close control only; no licence notice off the main page.
@@ -128,12 +128,14 @@ namespace Torvatec.Tests.Host
             Assert.Equal(new[]
             {
                 "Apply|/Apply.aspx?a=1&IsDlg=1&AEMEInitCall=false&AEMESourceWebPartId=Other&AEMEConfig=0|OpenInSamePage",
-                "Home|" + Sub + "?AEMERedirect=http://home.example/&AEMELaunchMode=MainPage|OpenInSamePage",
+                "Home|" + Sub + "?AEMERedirect=http%3a%2f%2fhome.example%2f%3fa%3d1%26b%3d2&AEMELaunchMode=MainPage|OpenInSamePage",
                 "Wiki|http://wiki.example/|OpenInNewWindow",
                 "More|" + Sub + "?AEMEConfig=8&AEMESourceWebPartId=Other&AEMEInitCall=false&IsDlg=1|OpenInSamePage"
             }, Tiles(html));
             Assert.Contains("<ul><li id='ctrlReturn' class='AEME_Control_menu'><a href='#' onclick='history.back()'>", html);
             Assert.Contains("commonModalDialogClose", html);
+            // The Home tile's target arrives whole, its own query included.
+            Assert.Equal("<script type='text/javascript'>window.frameElement.navigateParent('" + HttpUtility.JavaScriptStringEncode("http://home.example/?a=1&b=2") + "')</script>", Get(Tiles(html)[1].Split('|')[1]));
         }
 
         [Fact]
@@ -167,7 +169,7 @@ namespace Torvatec.Tests.Host
 
         [Theory]
         [InlineData("AEMERedirect=http://x.example/a&AEMELaunchMode=MainPage", "window.frameElement.navigateParent('http://x.example/a')")]
-        [InlineData("AEMERedirect=http://x.example/a&AEMELaunchMode=NewPage", "window.frameElement('http://x.example/a')")]
+        [InlineData("AEMERedirect=http://x.example/a&AEMELaunchMode=NewPage", "window.open('http://x.example/a')")]
         [InlineData("AEMECommand=Back&AEMERedirect=Back", "javascript:history.back();")]
         [InlineData("AEMECommand=Close&AEMERedirect=Close", "window.frameElement.commitPopup();")]
         public void SubNavigation_RedirectAndCommands_AnswerWithTheirScriptOnly(string query, string script)

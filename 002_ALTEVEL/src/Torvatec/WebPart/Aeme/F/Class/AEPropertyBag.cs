@@ -56,9 +56,8 @@ namespace Torvatec.WebPart.Aeme.F.Class
         {
             get
             {
-                // Replace changes the builder itself, so reading this property strips stored
-                // newlines before the emptiness test.
-                var str = Convert.ToString(userDialogErrorOutput.Replace(Environment.NewLine, string.Empty));
+                // The emptiness test reads a copy without newlines; the builder keeps its own.
+                var str = Convert.ToString(userDialogErrorOutput).Replace(Environment.NewLine, string.Empty);
 
                 if (!string.IsNullOrEmpty(str))
                     return userDialogErrorOutput.AppendLine();

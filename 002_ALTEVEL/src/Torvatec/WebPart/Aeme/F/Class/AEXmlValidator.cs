@@ -16,7 +16,7 @@ namespace Torvatec.WebPart.Aeme.F.Class
         /// <summary>
         /// Array-Liste zum Speichern der Fehlermeldungen.
         /// </summary>
-        private static readonly ArrayList errors = new ArrayList();
+        private readonly ArrayList errors = new ArrayList();
 
         /// <summary>
         /// Schemaobjekt.
@@ -31,7 +31,7 @@ namespace Torvatec.WebPart.Aeme.F.Class
         /// <summary>
         /// Indikator für Gültigkeit.
         /// </summary>
-        private static bool bValid;
+        private bool bValid;
 
         /// <summary>
         /// Eigentlicher Konstruktor.
@@ -40,9 +40,9 @@ namespace Torvatec.WebPart.Aeme.F.Class
         /// <param name="input">Eingabe-Typ.</param>
         internal AEXmlValidator(string xml, InputType input)
         {
-            // The valid flag and error list are static, so all instances share them; creating or
-            // running one validator resets the result of another.
-            AEXmlValidator.bValid = true;
+            // The valid flag and error list belong to this instance, so validators running at the
+            // same time keep their own results.
+            this.bValid = true;
             this.xmlSource = xml;
             this.type = input;
         }
@@ -53,8 +53,7 @@ namespace Torvatec.WebPart.Aeme.F.Class
         /// <returns>List of errors to each xml-element.</returns>
         internal ArrayList GetErrors()
         {
-            // Returns the shared static list, so it reflects the last Validate call on any
-            // instance.
+            // Returns this instance's list, as its last Validate call left it.
             return errors;
         }
 
@@ -65,7 +64,7 @@ namespace Torvatec.WebPart.Aeme.F.Class
         internal bool Validate()
         {
             // Reset before each run so a failure from an earlier run is not reported again.
-            AEXmlValidator.bValid = true;
+            this.bValid = true;
             try
             {
                 // Cleared here so the list holds only messages from this run.

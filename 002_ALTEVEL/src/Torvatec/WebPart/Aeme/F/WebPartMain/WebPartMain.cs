@@ -186,7 +186,9 @@ namespace Torvatec.WebPart.Aeme.F.WebPartMain {
 
                     HttpContext siteContent = HttpContext.Current;
                     string redirectUrlQueryStringCodeMain = Page.Request.QueryString[RequestUrlRedirect];
-                    siteContent.Response.Write("<script type='text/javascript'>window.frameElement.navigateParent('" + HttpUtility.JavaScriptStringEncode(redirectUrlQueryStringCodeMain) + "')</script>");
+                    // Only a link of the forms the editor accepts is navigated to.
+                    if (AECommonOps.IsNavigableUrl(redirectUrlQueryStringCodeMain))
+                        siteContent.Response.Write("<script type='text/javascript'>window.frameElement.navigateParent('" + HttpUtility.JavaScriptStringEncode(redirectUrlQueryStringCodeMain) + "')</script>");
                     siteContent.Response.Flush();
                     siteContent.Response.End();
 
@@ -198,7 +200,8 @@ namespace Torvatec.WebPart.Aeme.F.WebPartMain {
 
                     HttpContext siteContent = HttpContext.Current;
                     string redirectUrlQueryString = Page.Request.QueryString[RequestUrlRedirect];
-                    siteContent.Response.Write("<script type='text/javascript'>window.frameElement('" + HttpUtility.JavaScriptStringEncode(redirectUrlQueryString) + "')</script>");
+                    if (AECommonOps.IsNavigableUrl(redirectUrlQueryString))
+                        siteContent.Response.Write("<script type='text/javascript'>window.open('" + HttpUtility.JavaScriptStringEncode(redirectUrlQueryString) + "')</script>");
                     siteContent.Response.Flush();
                     siteContent.Response.End();
                 }
@@ -706,7 +709,7 @@ namespace Torvatec.WebPart.Aeme.F.WebPartMain {
                                 // To redirect at main web part page the sub navigation is called as a launch url --> {0}?{1}={2}&{3}={4}
                                 tileHelper.DestinationUrl = string.Format("{0}?{1}={2}&{3}={4}",
                                     this.subNavigationUrlSys,
-                                    RequestUrlRedirect, Convert.ToString(dairyEntry["Link"]),
+                                    RequestUrlRedirect, HttpUtility.UrlEncode(Convert.ToString(dairyEntry["Link"])),
                                     RequestUrlWebPartLaunchMode, AEPropertyDataSource.HelperLaunchModeLevels.MainPage.ToString());
 
                                 tileHelper.LaunchBehaviour = TileLaunchBehavior.OpenInSamePage;

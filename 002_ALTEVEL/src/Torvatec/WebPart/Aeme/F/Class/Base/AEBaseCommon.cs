@@ -52,9 +52,10 @@ namespace Torvatec.WebPart.Aeme.F.Class.Base
 
             try
             {
-                // Prefers the content type's display form and falls back to the list form of the
-                // requested type when it is empty or unavailable.
-                url = listItem.ContentType.DisplayFormUrl;
+                // Prefers the content type's form of the requested type and falls back to the list
+                // form of that type when it is empty or unavailable.
+                url = form == PAGETYPE.PAGE_EDITFORM ? listItem.ContentType.EditFormUrl
+                    : form == PAGETYPE.PAGE_NEWFORM ? listItem.ContentType.NewFormUrl : listItem.ContentType.DisplayFormUrl;
 
                 if (string.IsNullOrEmpty(url))
                 {

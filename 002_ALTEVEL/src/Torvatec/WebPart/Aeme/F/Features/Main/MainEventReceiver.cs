@@ -41,7 +41,8 @@ namespace Torvatec.WebPart.Aeme.F.Features.Main
                 SPSite site = properties.Feature.Parent as SPSite;
                 // Handlers catch all exceptions and only log them, so a failure here never stops
                 // the feature operation.
-                using (SPWeb web = site.RootWeb)
+                // The root web belongs to the site and is not disposed here.
+                SPWeb web = site.RootWeb;
                 {
 
                     logger.WriteInfo("FeatureActivated", "Starting", GetType().BaseType);
@@ -69,7 +70,8 @@ namespace Torvatec.WebPart.Aeme.F.Features.Main
             try
             {
                 SPSite site = properties.Feature.Parent as SPSite;
-                using (SPWeb web = site.RootWeb)
+                // The root web belongs to the site and is not disposed here.
+                SPWeb web = site.RootWeb;
                 {
 
                     logger.WriteInfo("FeatureDeactivating", "Starting");
@@ -152,7 +154,8 @@ namespace Torvatec.WebPart.Aeme.F.Features.Main
                 // Same site scope assumption as activation; failures are logged and do not stop
                 // the upgrade.
                 SPSite site = properties.Feature.Parent as SPSite;
-                using (SPWeb web = site.RootWeb)
+                // The root web belongs to the site and is not disposed here.
+                SPWeb web = site.RootWeb;
                 {
                     logger.WriteInfo("FeatureUpgrading", "Starting");
                     logger.WriteInfo("Executed by User", web.CurrentUser.LoginName);

@@ -83,6 +83,7 @@ namespace Torvatec.WebPart.Aeme.F.WebPartMain.Class
         ajxManager.EnableHistory = false;
         ajxManager.EnablePageHeadUpdate = false;
         Page.Items.Add(typeof(RadAjaxManager), ajxManager);
+        Controls.Add(ajxManager);
       }
       #endregion Add Ajax Manager
 
@@ -280,6 +281,7 @@ namespace Torvatec.WebPart.Aeme.F.WebPartMain.Class
       if (savedState != null)
       {
         object[] myState = (object[])savedState;
+        base.LoadViewState(myState[0]);
         // Slot 1 holds the table written by SaveViewState, and the two methods must agree on this
         // slot order. The restored table replaces the empty one that OnInit created.
         configDt = (DataTable)myState[1];
@@ -316,7 +318,8 @@ namespace Torvatec.WebPart.Aeme.F.WebPartMain.Class
     {
       if (configDt == null)
       {
-        configDt = new DataTable();
+        // Named as the stored XML names its rows, since an unnamed table cannot be written as XML.
+        configDt = new DataTable("Navigation");
       }
 
       // Each column is added only when missing, so XML saved with fewer columns gains the new ones
@@ -615,9 +618,6 @@ namespace Torvatec.WebPart.Aeme.F.WebPartMain.Class
         WebPartMain webPart = (WebPartMain)WebPartToEdit;
         string suffixId = webPart.ID;
 
-        // The site property for this web part's ID is removed first and then written again below
-        // with either the restore text or the grid XML.
-        AEProperties.Remove(SPContext.Current.Site.RootWeb, AEProperties.PropertyKey.DataSourceConfig, suffixId);
 
         MemoryStream ms = new MemoryStream();
         try
@@ -643,17 +643,24 @@ namespace Torvatec.WebPart.Aeme.F.WebPartMain.Class
           
 
           
-          // Writing the root web's properties runs with elevated privileges so that editors
-          // without rights on the root web can still save.
+          // Writing the root web's properties runs with elevated privileges, through a site opened
+          // inside the elevated code, so that editors without rights on the root web can still
+          // save. The site property for this web part's ID is removed first and then written again
+          // with either the restore text or the grid XML.
           SPSecurity.RunWithElevatedPrivileges(delegate ()
           {
-            if (!string.IsNullOrEmpty(restoreConfig.AEText))
+            using (SPSite elevatedSite = new SPSite(SPContext.Current.Site.Url))
             {
-              AEProperties.Save(SPContext.Current.Site.RootWeb, AEProperties.PropertyKey.DataSourceConfig, suffixId, restoreConfig.AEText);
-              return;
-            }
+              AEProperties.Remove(elevatedSite.RootWeb, AEProperties.PropertyKey.DataSourceConfig, suffixId);
 
-            AEProperties.Save(SPContext.Current.Site.RootWeb, AEProperties.PropertyKey.DataSourceConfig, suffixId, xmlFromGrid);
+              if (!string.IsNullOrEmpty(restoreConfig.AEText))
+              {
+                AEProperties.Save(elevatedSite.RootWeb, AEProperties.PropertyKey.DataSourceConfig, suffixId, restoreConfig.AEText);
+                return;
+              }
+
+              AEProperties.Save(elevatedSite.RootWeb, AEProperties.PropertyKey.DataSourceConfig, suffixId, xmlFromGrid);
+            }
           });
         }
         finally
@@ -688,10 +695,12 @@ namespace Torvatec.WebPart.Aeme.F.WebPartMain.Class
 
         #region Grid Config
         // Load navigation config data
+        // The global web part ID is loaded first, so a missing or invalid data source leaves it in
+        // place for the next apply.
+        this.txtWebPartGuid.AEValue = webPart.PropertyGlobalConfigWebPartGuid;
         try
         {
-          // If PropertyDataSource is null, GetBytes throws and the catch logs it. The global web
-          // part ID is then not loaded into its text box either.
+          // If PropertyDataSource is null, GetBytes throws and the catch logs it.
           byte[] gridConfigObj = Encoding.UTF8.GetBytes(webPart.PropertyDataSource);
 
           using (MemoryStream ms = new MemoryStream(gridConfigObj))
@@ -708,8 +717,6 @@ namespace Torvatec.WebPart.Aeme.F.WebPartMain.Class
               }
             }
           }
-
-          this.txtWebPartGuid.AEValue = webPart.PropertyGlobalConfigWebPartGuid;
         }
         catch (Exception ex)
         {
@@ -1045,7 +1052,9 @@ namespace Torvatec.WebPart.Aeme.F.WebPartMain.Class
           formInsert++;
         }
         string detectParentControlValue = Convert.ToString(System.Web.UI.DataBinder.Eval(e.Item.DataItem, "NavParent"));
-        parentControl.SelectedValue = detectParentControlValue;
+        // A main-level entry has no parent: its empty value is not among the choices.
+        if (parentControl.Items.FindByValue(detectParentControlValue) != null)
+          parentControl.SelectedValue = detectParentControlValue;
         #endregion Parent
 
 
@@ -1142,7 +1151,7 @@ namespace Torvatec.WebPart.Aeme.F.WebPartMain.Class
         GridTextBoxColumnEditor destinationUrl = iColumnDestinationUrl as GridTextBoxColumnEditor;
 
         #region Change Url to SubNav
-        if (navigationType.SelectedValue == HelperNavigationLevels.SubNavigation.ToString())
+        if (navigationType.SelectedValue == HelperNavigationTypes.Navigation.ToString())
         {
           destinationUrlValue = "/_Layouts/Torvatec.WebPart.AEME.F/SubNavigation.aspx?AEMEConfig=" + title.Text;
         }
@@ -1331,11 +1340,19 @@ namespace Torvatec.WebPart.Aeme.F.WebPartMain.Class
         // Deleting a key that is no longer present does nothing and shows no message.
         if (configDt.Rows.Find(detectDataConfigName) != null)
         {
+          Int32 deletedPosition = configDt.Rows.IndexOf(configDt.Rows.Find(detectDataConfigName));
           configDt.Rows.Find(detectDataConfigName).Delete();
           // AcceptChanges removes the row immediately, so every later row moves up one position.
-          // Stored NavParent numbers are positions, so those above the deleted row now refer to a
-          // different row.
           configDt.AcceptChanges();
+
+          // Stored NavParent numbers are positions: those behind the deleted row move up with their
+          // row, and entries of the deleted row lose their parent.
+          foreach (DataRow row in configDt.Rows)
+          {
+            Int32 parentPosition;
+            if (Int32.TryParse(Convert.ToString(row["NavParent"]), out parentPosition) && parentPosition >= deletedPosition)
+              row["NavParent"] = parentPosition == deletedPosition ? String.Empty : Convert.ToString(parentPosition - 1);
+          }
 
           SetMessage(AEBaseCommon.GetSPResource("WebPartMainPropertyDSDeleteSuccessMsg"));
         }

@@ -55,7 +55,7 @@ namespace ALTEVEL.SharePoint.Core.Layouts.AE.SharePoint.Core
                 {
                     HttpContext currHttpContext = HttpContext.Current;
 
-                    if (!string.IsNullOrEmpty(target) && target == Target.Main.ToString() && SPContext.Current.IsPopUI)
+                    if (!string.IsNullOrEmpty(target) && target == Target.Main.ToString() && SPContext.Current.IsPopUI && AEUtilities.AECommonOps.IsNavigableUrl(url))
                     {
                         currHttpContext.Response.Write(@"<script type='text/javascript'>window.frameElement.navigateParent('" + HttpUtility.JavaScriptStringEncode(url) + @"')</script>");
                         currHttpContext.Response.Flush();
