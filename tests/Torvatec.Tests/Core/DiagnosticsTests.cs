@@ -35,12 +35,15 @@ namespace Torvatec.Tests.Core
         [Theory]
         [InlineData("trace=1", false)]
         [InlineData("trace=0", true)]
-        public void TraceService_WithoutTrace1OrForANonAdmin_IsDisabled(string query, bool siteAdmin)
+        public void TraceService_WithoutTrace1OrForANonAdmin_IsDisabled_AndReportsNothing(string query, bool siteAdmin)
         {
             SPStandIn.SignIn(Site, SPStandIn.AddUser(Site, @"TORVATEC\user", siteAdmin));
             Request(query);
+            var trace = new TraceService(CoreAssembly, "AnTorvatecCore");
 
-            Assert.False(new TraceService(CoreAssembly, "AnTorvatecCore").IsEnabled);
+            Assert.False(trace.IsEnabled);
+            Assert.EndsWith("<caption>Torvatec.Core</caption>", trace.GetLog.Split(new[] { "<thead>" }, StringSplitOptions.None)[0]);
+            Assert.EndsWith("<tbody></tbody></table>", trace.GetLog);
         }
 
         static readonly Exception Boom = new Exception("boom");

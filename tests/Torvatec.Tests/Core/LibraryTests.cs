@@ -152,6 +152,7 @@ namespace Torvatec.Tests.Core
         [InlineData(true, false, null, CoreLibrary.Action.Repair, "Solution {0}-{1} is not installed.")]
         [InlineData(true, true, null, CoreLibrary.Action.Repair, "Solution {0}-{1} requires completing installation.")]
         [InlineData(true, true, "0.9.0.0", CoreLibrary.Action.Update, "Solution {0}-{1} requires an update from version 0.9.0.0 to 1.0.0.0.")]
+        [InlineData(true, true, "0.10.0.0", CoreLibrary.Action.Update, "Solution {0}-{1} requires an update from version 0.10.0.0 to 1.0.0.0.")]
         [InlineData(true, true, "1.0.0.0", CoreLibrary.Action.Nothing, "Solution {0}-{1} is correctly installed and functioning (core library version 1.0.0.0).")]
         [InlineData(true, true, "", CoreLibrary.Action.Install, "An unexpected condition occurred while checking the installation status of {0}-{1}.  Exception: ")]
         public void CoreLibrary_TellsWhatTheCoreSolutionNeeds(bool added, bool deployed, string registeredVersion, CoreLibrary.Action action, string message)

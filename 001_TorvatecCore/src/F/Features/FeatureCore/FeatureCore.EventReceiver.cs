@@ -102,8 +102,9 @@ namespace Torvatec.Core.F.Features.FeatureCore
             {
                 Usl.WriteInfo("FeatureUpgrading", "Starting");
                 // The parent is cast to SPWeb. If the feature is scoped elsewhere, web is null and
-                // the next line throws, which the catch then logs.
-                using (var web = properties.Feature.Parent as SPWeb)
+                // the next line throws, which the catch then logs. The web belongs to the platform
+                // and is not disposed here.
+                var web = properties.Feature.Parent as SPWeb;
                 {
                     // The method name parameter carries a label here, so the entry reads "Executed
                     // by User : login".

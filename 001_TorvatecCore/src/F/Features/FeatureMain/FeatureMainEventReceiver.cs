@@ -147,7 +147,8 @@ namespace Torvatec.Core.F.Features.FeatureMain
                 AEBaseLog.WriteInfo("FeatureUpgrading", "upgrading");
                 SPSite site = properties.Feature.Parent as SPSite;
 
-                 using (SPWeb web = site.RootWeb)
+                 // The root web belongs to the site and is not disposed here.
+                 SPWeb web = site.RootWeb;
                  {
                     AEBaseLog.WriteInfo("CurrentUser:", web.CurrentUser.LoginName);
                     AEBaseLog.WriteInfo("Web URL:", web.Url);

@@ -14,6 +14,7 @@ namespace Torvatec.Core.SharePoint.F.FarmAdmin
 	    #region SharePoint Version-Build
 
 	    private static Hashtable SPVersionStringMap;
+	    private static readonly object SPVersionStringMapLock = new object();
 
 	    /// <summary>
 	    /// SharePoint Base Edition
@@ -147,8 +148,9 @@ namespace Torvatec.Core.SharePoint.F.FarmAdmin
 	    /// <returns></returns>
 	    private static Hashtable GetSPVersionsFromString()
 	    {
-		    // The map is built lazily on first use and then reused; this check has no lock around
-		    // it.
+		    // The map is built lazily on first use and then reused; it is built under a lock, so a
+		    // concurrent first use waits for the full map.
+		    lock (SPVersionStringMapLock)
 		    if (SPVersionStringMap == null)
 		    {
 			    SPVersionStringMap = new Hashtable();

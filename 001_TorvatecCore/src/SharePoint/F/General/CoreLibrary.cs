@@ -124,7 +124,7 @@ namespace Torvatec.Core.SharePoint.F.General
             string currentInstalled = CurrentVersionInstalled;
             string minRequired = minimumCoreProductVersion;
 
-            if (Convert.ToInt32(minRequired.Replace(".", string.Empty)) > Convert.ToInt32(currentInstalled.Replace(".", string.Empty)))
+            if (new Version(minRequired) > new Version(currentInstalled))
             {
                 DiagnosticsLogService.WriteEvent("Current Version Installed greater than specified version.",
                     string.Format("Yes need to update  CoreLibInstalled {0}, CoreMinRequirments {1}", currentInstalled, minRequired));

@@ -62,12 +62,12 @@ namespace Torvatec.Core.SharePoint.F.Log
                 IsEnabled = false;
             }
 
-            // Fields are only initialised on the enabled path. GetLog still reads targetAssembly,
-            // so calling it on a disabled instance dereferences null.
+            // The assembly is kept either way, so GetLog gives an empty report on a disabled
+            // instance; the other fields are only initialised on the enabled path.
+            this.targetAssembly = targetAssembly;
             if (IsEnabled)
             {
                 traceStringBuilder = String.Empty;
-                this.targetAssembly = targetAssembly;
                 // solutionInfo must exist before LogSolutionInfo and LogLicenseInfo run, because
                 // both read from it.
                 solutionInfo = new SolutionInfo(this.targetAssembly, targetNamespace);
@@ -175,9 +175,9 @@ namespace Torvatec.Core.SharePoint.F.Log
                             break;
                     }
 
-                    // The first cell carries only the colour style and no text, so the colour
+                    // The first cell carries only the background colour and no text, so the colour
                     // marks the row's level without printing anything.
-                    tempBuilder.Append("<tr><td style=\"color: " + levelColor.ToLower() + ";\"></td>");
+                    tempBuilder.Append("<tr><td style=\"background-color: " + levelColor.ToLower() + ";\"></td>");
                     tempBuilder.Append("<td valign=\"middle\">" + elapsedTime + "</td>");
                     tempBuilder.Append("<td valign=\"middle\">" + severity + "</td>");
                     // Title, output and every exception field are HTML-encoded because they can
@@ -276,9 +276,7 @@ namespace Torvatec.Core.SharePoint.F.Log
             Writelog("Type", bInfo.Type, null, Level.Information);
             Writelog("Crawler", bInfo.Crawler, null, Level.Information);
             Writelog("Version", bInfo.Version, null, Level.Information);
-            // Reads a header literally named "UserAgent". The browser's standard header is
-            // "User-Agent", so this row may be empty.
-            Writelog("UserAgent", HttpContext.Current.Request.Headers.Get("UserAgent"), null, Level.Information);
+            Writelog("UserAgent", HttpContext.Current.Request.Headers.Get("User-Agent"), null, Level.Information);
             Writelog("IsMobile", bInfo.IsMobileDevice, null, Level.Information);
             // Capabilities read through the string indexer return null when the browser definition
             // lacks them, which shows as an empty cell.

@@ -36,10 +36,9 @@ namespace Torvatec.Core.SharePoint.F.Log
         //new method of calling the constructor "UslLog"
         public UslLog LogSerivce(string assemblyName)
 		{
-			// The cache is static and shared by all callers. Only the first assemblyName creates
-			// the instance, so later calls with another name still get the first one's area. The
-			// check is not synchronised.
-			if (_diagSvc == null)
+			// The cache is static and shared by all callers. A call with another assemblyName
+			// replaces it, so each caller logs under its own area. The check is not synchronised.
+			if (_diagSvc == null || _diagSvc.areaName != assemblyName)
 			{
                 _diagSvc = new UslLog(assemblyName);
 			}
