@@ -199,13 +199,16 @@ namespace ALTEVEL.SharePoint.Core.AEUtilities
             }
         }
 
-        /// <summary>Checks that a redirect target is a link of the forms the editors accept (http, https, root-relative
-        /// or UNC), so no script or other scheme is navigated to.</summary>
+        /// <summary>The forms of link the editors accept: http, https, root-relative or UNC.</summary>
+        public const string LinkExpression = "^http://.*|^https://.*|^/.*|^\\\\.*";
+
+        /// <summary>Checks that a redirect target is a link of the forms the editors accept (LinkExpression),
+        /// so no script or other scheme is navigated to.</summary>
         /// <param name="url">Target url</param>
         /// <returns>True, if the target may be navigated to</returns>
         public static bool IsNavigableUrl(string url)
         {
-            return url != null && Regex.IsMatch(url, "^http://.*|^https://.*|^/.*|^\\\\.*");
+            return url != null && Regex.IsMatch(url, LinkExpression);
         }
 
         /// <summary>Returns the full redirect url</summary>

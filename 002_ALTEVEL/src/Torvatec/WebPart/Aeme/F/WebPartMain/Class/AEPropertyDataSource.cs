@@ -800,9 +800,9 @@ namespace Torvatec.WebPart.Aeme.F.WebPartMain.Class
         expressionValidatorDestinationUrl.ID = "CtrlValidationDestinationUrl";
         expressionValidatorDestinationUrl.ControlToValidate = columnDestinationUrl.TextBoxControl.ID;
         expressionValidatorDestinationUrl.Display = ValidatorDisplay.Dynamic;
-        // Accepts http or https addresses, root-relative paths and UNC paths. In C# "^\\\\.*"
-        // becomes the pattern ^\\\\.*, which matches text starting with two backslashes.
-        expressionValidatorDestinationUrl.ValidationExpression = "^http://.*|^https://.*|^/.*|^\\\\.*";
+        // Accepts http or https addresses, root-relative paths and UNC paths, the same forms the
+        // redirects navigate to.
+        expressionValidatorDestinationUrl.ValidationExpression = ALTEVEL.SharePoint.Core.AEUtilities.AECommonOps.LinkExpression;
         expressionValidatorDestinationUrl.ErrorMessage = String.Format("</br><span style='color:red'>{0}</span>", AEBaseCommon.GetSPResource("WebPartMainPropertyDSDestinationUrlExpresValidation"));
         cellDestinationUrl.Controls.Add(expressionValidatorDestinationUrl);
         #endregion URL
