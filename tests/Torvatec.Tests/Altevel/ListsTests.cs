@@ -9,7 +9,7 @@ namespace Torvatec.Tests.Altevel
     public class ListsTests : AltevelTest
     {
         [Fact]
-        public void J14_ASolutionSetsUpItsListThroughAELists()
+        public void ASolutionSetsUpItsListThroughAELists()
         {
             SPSite site = SPStandIn.CreateSite("http://127.0.0.1/sites/a");
             SPWeb web = site.RootWeb;

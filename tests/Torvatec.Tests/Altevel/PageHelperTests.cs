@@ -20,7 +20,7 @@ namespace Torvatec.Tests.Altevel
         const string Layouts = "/_Layouts/15/";
 
         [Fact]
-        public void J18_AWebPartLoadsItsScripts_AndBuildsItsLinks()
+        public void AWebPartLoadsItsScripts_AndBuildsItsLinks()
         {
             Page page = Open("http://127.0.0.1/Pages/home.aspx?IsDlg=1");
             ClientScriptManager scripts = page.ClientScript;

@@ -20,7 +20,7 @@ namespace Torvatec.Tests.Altevel
         }
 
         [Fact]
-        public void J15_APageChecksItsUsers_AndGrantsAGroupOnAList()
+        public void APageChecksItsUsers_AndGrantsAGroupOnAList()
         {
             SPList docs = NewList(Web, "Docs");
             SPUser reader = SPStandIn.AddUser(Site, @"TORVATEC\reader", false);

@@ -24,7 +24,7 @@ namespace Torvatec.Tests.Altevel
         static string Read(MemoryStream stream) => stream == null ? null : new StreamReader(stream).ReadToEnd();
 
         [Fact]
-        public void J16_ACallersBag_KeepsWebAndSiteValuesApart()
+        public void ACallersBag_KeepsWebAndSiteValuesApart()
         {
             SPWeb sub = SPStandIn.AddWeb(Site, "sub");
             var web = new SettingsBag(sub);

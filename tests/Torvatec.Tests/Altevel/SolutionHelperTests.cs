@@ -18,7 +18,7 @@ namespace Torvatec.Tests.Altevel
         SPList Gallery => Site.GetCatalog(SPListTemplateType.WebPartCatalog);
 
         [Fact]
-        public void J19_ASolutionDescribesItself_AndRemovesItsWebPartFromTheGallery()
+        public void ASolutionDescribesItself_AndRemovesItsWebPartFromTheGallery()
         {
             var info = new SolutionInfo(WebPartAssembly, "Torvatec.WebPart.Aeme.F");
             SPStandIn.AddFile(Gallery, "Other.webpart", null);

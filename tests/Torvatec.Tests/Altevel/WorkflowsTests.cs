@@ -22,7 +22,7 @@ namespace Torvatec.Tests.Altevel
         AEWorkflows.Setup Setup() => new AEWorkflows.Setup(new AEWorkflows(Asm, Web), "WfTasks", "WfHistory");
 
         [Fact]
-        public void J17_ASolutionSetsUpItsWorkflowOnce_AndFindsItsAssociations()
+        public void ASolutionSetsUpItsWorkflowOnce_AndFindsItsAssociations()
         {
             SPContentType item = docs.ContentTypes[0];
 

@@ -14,7 +14,7 @@ namespace Torvatec.Tests.Core
     public class DiagnosticsTests : CoreTest
     {
         [Fact]
-        public void J6_TraceService_ForASiteAdminWithTrace1_BuildsTheReport()
+        public void TraceService_ForASiteAdminWithTrace1_BuildsTheReport()
         {
             new FeatureMainEventReceiver().FeatureInstalled(Feature(Site));
             Request("trace=1");

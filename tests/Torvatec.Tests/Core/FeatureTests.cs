@@ -20,7 +20,7 @@ namespace Torvatec.Tests.Core
         static Initialize.RegistrationStatus Status => Initialize.GetRegistrationStatus(SPFarm.Local, CoreId);
 
         [Fact]
-        public void J1_EachCoreFeatureEventLogsStartingAndFinished()
+        public void EachCoreFeatureEventLogsStartingAndFinished()
         {
             var receiver = new FeatureCoreEventReceiver();
             SPFeatureReceiverProperties properties = Feature(Site.RootWeb);
@@ -53,7 +53,7 @@ namespace Torvatec.Tests.Core
         }
 
         [Fact]
-        public void J2_FeatureInstalled_RegistersTheCoreInTheFarm()
+        public void FeatureInstalled_RegistersTheCoreInTheFarm()
         {
             new FeatureMainEventReceiver().FeatureInstalled(Feature(Site));
 
@@ -94,7 +94,7 @@ namespace Torvatec.Tests.Core
         }
 
         [Fact]
-        public void J3_UpgradeRegistersTheAssemblyVersion_UninstallWarnsOfDependantsAndResets()
+        public void UpgradeRegistersTheAssemblyVersion_UninstallWarnsOfDependantsAndResets()
         {
             var receiver = new FeatureMainEventReceiver();
             SPFeatureReceiverProperties properties = Feature(Site);

@@ -19,7 +19,7 @@ namespace Torvatec.Tests.Core
     public class LibraryTests : CoreTest
     {
         [Fact]
-        public void J4_TheQueriesDescribeTheInstalledCore()
+        public void TheQueriesDescribeTheInstalledCore()
         {
             SPStandIn.AddSolution(CoreId, "torvatec.core.wsp", true);
             new FeatureMainEventReceiver().FeatureInstalled(Feature(Site));

@@ -12,7 +12,7 @@ namespace Torvatec.Tests.Core
     public class LicenceTests : CoreTest
     {
         [Fact]
-        public void J5_WithoutAKey_TheInstalledCoreRunsItsThirtyDayTrial()
+        public void WithoutAKey_TheInstalledCoreRunsItsThirtyDayTrial()
         {
             new FeatureMainEventReceiver().FeatureInstalled(Feature(Site));
             var info = new SolutionInfo(CoreAssembly, "AnTorvatecCore");

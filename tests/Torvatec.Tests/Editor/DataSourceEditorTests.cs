@@ -24,7 +24,7 @@ namespace Torvatec.Tests.Editor
         public DataSourceEditorTests(HostFixture host) : base(host) { }
 
         [Fact]
-        public void J10_AnEntryAddedInEditModeAndAppliedBecomesATileOnTheMainPage()
+        public void AnEntryAddedInEditModeAndAppliedBecomesATileOnTheMainPage()
         {
             Open();
             Insert("InternalName", "Help", "Title", "Help desk", "NavType", "DirectLink", "Link", "https://help.example.com", "LaunchMode", "NewPage", "Order", "0");

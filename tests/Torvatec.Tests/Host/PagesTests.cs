@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Torvatec.Tests.Host
 {
-    /// <summary>J7 (web part feature), J11 (About editor part), J12 (redirect handler), J13 (trace report), through the host.</summary>
+    /// <summary>The web part feature, the About editor part, the redirect handler and the trace report, through the host.</summary>
     public class PagesTests : HostTest
     {
         const string Redirect = "/_Layouts/15/Torvatec.WebPart.AEME.F/RedirectHandler.aspx";
@@ -21,7 +21,7 @@ namespace Torvatec.Tests.Host
             .Select(l => l.Split('\t').Last()).ToArray();
 
         [Fact]
-        public void J7_Feature_InstallLogsTheWorkspace_ActivationLogs_DeactivationRemovesTheWebPartFromTheGallery()
+        public void Feature_InstallLogsTheWorkspace_ActivationLogs_DeactivationRemovesTheWebPartFromTheGallery()
         {
             string user = Environment.UserName;
             Assert.Equal(new[]
@@ -48,7 +48,7 @@ namespace Torvatec.Tests.Host
         }
 
         [Fact]
-        public void J11_AboutEditorPart_ShowsProductTitleVersionRevisionCodeAndWelcomeLink()
+        public void AboutEditorPart_ShowsProductTitleVersionRevisionCodeAndWelcomeLink()
         {
             Assembly assembly = typeof(WebPartMain).Assembly;
             string welcome = new ResourceManager("Torvatec.WebPart.Aeme.F.Properties.Resources", assembly).GetString("ProductWelcomeLink");
@@ -68,7 +68,7 @@ namespace Torvatec.Tests.Host
         [InlineData("?AERedirect=http://x.example/a&AETarget=Main", 302, "http://x.example/a", null)]
         [InlineData("?AERedirect=http://x.example/a&AETarget=Main&IsDlg=1", 200, null, "<script type='text/javascript'>window.frameElement.navigateParent('http://x.example/a')</script>")]
         [InlineData("", 200, null, "AETarget Url Parameter not defined")]
-        public void J12_RedirectHandler_RedirectsOrNavigatesTheParentFromADialog_OrWarnsWithoutTarget(string query, int status, string location, string text)
+        public void RedirectHandler_RedirectsOrNavigatesTheParentFromADialog_OrWarnsWithoutTarget(string query, int status, string location, string text)
         {
             ExampleHost.HostResponse response = Host.Site.Process("GET", Redirect + query);
 
@@ -82,7 +82,7 @@ namespace Torvatec.Tests.Host
         [InlineData(Sub + "?AEMEConfig=0&AEMESourceWebPartId=" + Id + "&AETrace=1", true, true)]
         [InlineData("/Default.aspx", true, false)]
         [InlineData("/Default.aspx?AETrace=1", false, false)]
-        public void J13_Trace_OnlyWithAETraceForASiteAdmin_AppendsTheReport(string url, bool siteAdmin, bool report)
+        public void Trace_OnlyWithAETraceForASiteAdmin_AppendsTheReport(string url, bool siteAdmin, bool report)
         {
             SiteAdmin(siteAdmin);
 

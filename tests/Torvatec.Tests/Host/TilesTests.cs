@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Torvatec.Tests.Host
 {
-    /// <summary>J8 (main view of the tiles web part) and J9 (sub navigation page), through Default.aspx and SubNavigation.aspx.</summary>
+    /// <summary>The main view of the tiles web part and the sub navigation page, through Default.aspx and SubNavigation.aspx.</summary>
     public class TilesTests : HostTest
     {
         const string NoTiles = "No available tiles on this level", Evaluation = "Evaluation Version";
@@ -32,7 +32,7 @@ namespace Torvatec.Tests.Host
             Row(5, "Elsewhere", "Sub", "DirectLink", "http://elsewhere.example/", parent: "1")) + "</NewDataSet>";
 
         [Fact]
-        public void J8_MainView_ShowsTheEnabledMainEntriesInOrder()
+        public void MainView_ShowsTheEnabledMainEntriesInOrder()
         {
             string html = Get("/Default.aspx");
 
@@ -99,7 +99,7 @@ namespace Torvatec.Tests.Host
         }
 
         [Fact]
-        public void J9_SubNavigation_FromTheMainTile_ShowsTheEntrysTitleAndChildren()
+        public void SubNavigation_FromTheMainTile_ShowsTheEntrysTitleAndChildren()
         {
             string html = Get(Tiles(Get("/Default.aspx"))[1].Split('|')[1]);
 
