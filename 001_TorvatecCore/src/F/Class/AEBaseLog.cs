@@ -18,7 +18,7 @@ namespace Torvatec.Core.F.Class
         /// <summary>
         /// An instance of the LogService base class
         /// </summary>
-        private static AEBaseLog _logSerivce;
+        private static AEBaseLog _logService;
 
         /// <summary>
         /// The constructor
@@ -43,12 +43,12 @@ namespace Torvatec.Core.F.Class
                 // Created lazily on first use, so the farm is only touched once something is
                 // logged; the check is not synchronised, so two threads arriving together may each
                 // build an instance and the last one written wins.
-                if (_logSerivce == null)
+                if (_logService == null)
                 {
-                    _logSerivce = new AEBaseLog();
+                    _logService = new AEBaseLog();
                 }
 
-                return _logSerivce;
+                return _logService;
             }
         }
 

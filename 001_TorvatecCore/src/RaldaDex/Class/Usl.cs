@@ -16,7 +16,7 @@ namespace RaldaDex.Class
         /// </summary>
         public static string AreaName = "Torvatec.Core.SharePoint.F";
 
-        private static Usl logSerivce;
+        private static Usl logService;
         /// <summary>
         /// Binds the service to the local farm, so it can only be built on a machine that belongs
         /// to a farm.
@@ -30,11 +30,11 @@ namespace RaldaDex.Class
         {
             get
             {
-                if (logSerivce == null)
+                if (logService == null)
                 {
-                    logSerivce = new Usl();
+                    logService = new Usl();
                 }
-                return logSerivce;
+                return logService;
             }
         }
 
@@ -44,19 +44,15 @@ namespace RaldaDex.Class
         /// </summary>
         protected override IEnumerable<SPDiagnosticsArea> ProvideAreas()
         {
-            List<SPDiagnosticsArea> result;
-            List<SPDiagnosticsArea> myBaseAreas = new List<SPDiagnosticsArea>();
-            List<SPDiagnosticsArea> spDiagnosticsAreas = myBaseAreas;
-            string areaName = Usl.AreaName;
+            List<SPDiagnosticsArea> areas = new List<SPDiagnosticsArea>();
             List<SPDiagnosticsCategory> categories = new List<SPDiagnosticsCategory>();
             // Info traces at Verbose, so it only shows when the area's trace level is set to
             // Verbose.
             categories.Add(new SPDiagnosticsCategory("Info", TraceSeverity.Verbose, EventSeverity.Information));
             categories.Add(new SPDiagnosticsCategory("Error", TraceSeverity.Unexpected, EventSeverity.Error));
             categories.Add(new SPDiagnosticsCategory("Warning", TraceSeverity.High, EventSeverity.Warning));
-            spDiagnosticsAreas.Add(new SPDiagnosticsArea(areaName, categories));
-            result = myBaseAreas;
-            return result;
+            areas.Add(new SPDiagnosticsArea(AreaName, categories));
+            return areas;
         }
         
         public static void WriteInfo(string methodName, string message)

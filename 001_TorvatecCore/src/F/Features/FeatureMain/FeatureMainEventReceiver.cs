@@ -117,13 +117,13 @@ namespace Torvatec.Core.F.Features.FeatureMain
         {
             AEBaseLog.WriteInfo("FeatureUninstalling", "uninstalling...");
 
-            SPFarm farm = SPFarm.Local as SPFarm;
+            SPFarm farm = SPFarm.Local;
             
             Assembly assembly = Assembly.GetExecutingAssembly();
             AEBaseLog.WriteInfo("AssemblyName:", assembly.GetName().FullName);
             var solutions = new Solutions(farm);
-            bool depoErrChk = solutions.HasCoreDependency(properties.Definition.SolutionId);
-            if (!depoErrChk)
+            bool hasCoreDependency = solutions.HasCoreDependency(properties.Definition.SolutionId);
+            if (!hasCoreDependency)
                 AEBaseLog.WriteInfo("WriteCheckedDependencyError", "No core dependency found");
             else
                 AEBaseLog.WriteWarning("Error wrile retracting! Core assemblies are used by another feature or solution.", solutions.ReturnMessage);

@@ -141,7 +141,7 @@ namespace Torvatec.Core.SharePoint.F.FarmAdmin
                 // Both attributes are required; if either is missing, .Value is read from null and
                 // the whole check throws.
                 string compatibleGroup = element.Attribute("SupportedGroup").Value;
-                string compatibleConfig = Convert.ToString(element.Attribute("SupportedConfig").Value);
+                string compatibleConfig = element.Attribute("SupportedConfig").Value;
                 DiagnosticsLogService.WriteInfo("AnalysedConfig", string.Format("Found Compatibility group {0} for {1}", compatibleGroup, compatibleConfig));
                 // Only groups built for the current build configuration count. An empty
                 // buildConfig matches only an element whose SupportedConfig is also empty.
@@ -149,14 +149,14 @@ namespace Torvatec.Core.SharePoint.F.FarmAdmin
                 {
                     // Descendants also includes nested grandchildren, so any element at any depth
                     // with the value "supported" counts as an edition.
-                    foreach (XElement version in element.Descendants())
+                    foreach (XElement edition in element.Descendants())
                     {
-                        DiagnosticsLogService.WriteInfo("versionInfo.Name", string.Format("versionInfo.Name: {0} - versionInfo.Value: {1}", version.Name.ToString(), version.Value.ToString()));
+                        DiagnosticsLogService.WriteInfo("versionInfo.Name", string.Format("versionInfo.Name: {0} - versionInfo.Value: {1}", edition.Name.ToString(), edition.Value));
                         // The value test ignores case, but the edition and version comparisons
                         // below are exact and case-sensitive.
-                        if (version.Value.ToLower() == "supported")
+                        if (edition.Value.ToLower() == "supported")
                         {
-                            string name = Convert.ToString(version.Name);
+                            string name = Convert.ToString(edition.Name);
                             // For example, group "15.0" with an element named Enterprise gives the
                             // entry "15.0 Enterprise" for the denial message.
                             string allowed = string.Format("{0} {1}", compatibleGroup, name);
@@ -191,17 +191,17 @@ namespace Torvatec.Core.SharePoint.F.FarmAdmin
             }
             else
             {
-                string resources = string.Empty;
+                string compatibilities = string.Empty;
                 for (int i = 0; i < this.AllCompatibilites.Count; i++)
                 {
                     // Every entry is followed by "; ", so a non-empty list keeps a trailing
                     // separator; an empty list inserts nothing into the denial text.
-                    resources += string.Format("{0}; ", this.AllCompatibilites[i]);
+                    compatibilities += string.Format("{0}; ", this.AllCompatibilites[i]);
                     DiagnosticsLogService.WriteInfo("AllAllowedResources", string.Format("- {0}", this.AllCompatibilites[i]));
                 }
 
-                DiagnosticsLogService.WriteInfo("IsDenied", string.Format(SPAddResourceStrings.CONSIsDenied, resources));
-                return string.Format(SPAddResourceStrings.CONSIsDenied, resources);
+                DiagnosticsLogService.WriteInfo("IsDenied", string.Format(SPAddResourceStrings.CONSIsDenied, compatibilities));
+                return string.Format(SPAddResourceStrings.CONSIsDenied, compatibilities);
             }
         }
     }

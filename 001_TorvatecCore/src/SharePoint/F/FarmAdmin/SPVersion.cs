@@ -128,22 +128,22 @@ namespace Torvatec.Core.SharePoint.F.FarmAdmin
 		    List<Editions> localEditions = GetSPVersionRegistry();
 		    // Every registry edition is turned into a base edition; the highest one present wins,
 		    // with Foundation as the fallback when the list is empty.
-		    List<BaseEdition> onpemisEdtions = new List<BaseEdition>();
+		    List<BaseEdition> baseEditions = new List<BaseEdition>();
     		
 		    // Convert Detailed Version to Base-Edition
 		    for (int i = 0; i < localEditions.Count; i++)
-			    onpemisEdtions.Add(ConvertShortRegVersionToBaseEdition(localEditions[i]));
+			    baseEditions.Add(ConvertShortRegVersionToBaseEdition(localEditions[i]));
     		
-		    if (onpemisEdtions.Contains(BaseEdition.Enterprise))
+		    if (baseEditions.Contains(BaseEdition.Enterprise))
 			    return BaseEdition.Enterprise;
-		    else if (onpemisEdtions.Contains(BaseEdition.Standard))
+		    else if (baseEditions.Contains(BaseEdition.Standard))
 			    return BaseEdition.Standard;
 		    else
 			    return BaseEdition.Foundation;		
 	    }
 
 	    /// <summary>
-	    /// Gets Hastable for SharePoint Version Mapping
+	    /// Gets Hashtable for SharePoint Version Mapping
 	    /// </summary>
 	    /// <returns></returns>
 	    private static Hashtable GetSPVersionsFromString()
@@ -184,7 +184,7 @@ namespace Torvatec.Core.SharePoint.F.FarmAdmin
 	    /// <returns>List of Detailed SharePoint Version</returns>
 	    private static List<Editions> GetSPVersionRegistry()
 	    {   
-		    List<Editions> localEdtions = new List<Editions>();
+		    List<Editions> localEditions = new List<Editions>();
 		    string key = string.Empty;
 		    int majorBuild;	
 
@@ -204,7 +204,7 @@ namespace Torvatec.Core.SharePoint.F.FarmAdmin
 
 			    default:
 				    DiagnosticsLogService.TraceWarning("<GetProductEdition failed to Determine a Valid MajorBuild>", ProductVersionLong.ToString());
-				    return localEdtions;
+				    return localEditions;
 		    }
     		
 		    try
@@ -226,12 +226,12 @@ namespace Torvatec.Core.SharePoint.F.FarmAdmin
 						    // unknown registry strings fall through to the warning branch.
 						    if (GetSPVersionsFromString()[name] != null)
 							    {
-							    localEdtions.Add((Editions)GetSPVersionsFromString()[name]);
+							    localEditions.Add((Editions)GetSPVersionsFromString()[name]);
 							    DiagnosticsLogService.Trace("<Registry Version Read SPVersion>", GetSPVersionsFromString()[name].ToString());
 							    }
 						    else
 						    {
-							    DiagnosticsLogService.TraceWarning("<Version not included in the Switch!?>", name.ToString());						
+							    DiagnosticsLogService.TraceWarning("<Version not included in the Switch!?>", name);						
 						    }
 					    }
 					    catch (Exception ex)
@@ -246,7 +246,7 @@ namespace Torvatec.Core.SharePoint.F.FarmAdmin
 			    DiagnosticsLogService.Trace(Resources.Constants.MSG_ERROR_REGKEY_COULDNOT_BE_FOUND, ex, typeof(SPVersion));
 		    }	    
 
-		    return localEdtions;
+		    return localEditions;
 	    }
 
     #region Helper Methods
@@ -286,13 +286,13 @@ namespace Torvatec.Core.SharePoint.F.FarmAdmin
 	    /// <summary>
 	    /// Converts Detailed Edition to Base-Edition
 	    /// </summary>
-	    /// <param name="spVersionShort"></param>
+	    /// <param name="edition"></param>
 	    /// <returns></returns>
-	    private static BaseEdition ConvertShortRegVersionToBaseEdition(Editions spVersionShort)
+	    private static BaseEdition ConvertShortRegVersionToBaseEdition(Editions edition)
 	    {
 		    // Only the Server Standard and Enterprise editions, trial or not, rank above
 		    // Foundation; Search, Project and Web Apps servers all count as Foundation.
-		    switch (spVersionShort)
+		    switch (edition)
 		    {
 			case Editions.SharePointServer2010Enterprise:
 			    return BaseEdition.Enterprise;
@@ -322,10 +322,8 @@ namespace Torvatec.Core.SharePoint.F.FarmAdmin
 	    /// <returns></returns>
 	    public static int ConvertSPVersionShortToLong(int shortVersion)
 	    {   
-		    int spVersionInt = shortVersion;
-    		
 		    // Unknown majors give 0, which GetSPVersionRegistry treats as an invalid build.
-		    switch (spVersionInt)
+		    switch (shortVersion)
 		    {
 			    case 11:
 				    return 2003;

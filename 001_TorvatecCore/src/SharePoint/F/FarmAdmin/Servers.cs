@@ -40,7 +40,7 @@ namespace Torvatec.Core.SharePoint.F.FarmAdmin
             {
 	            // The list is rebuilt from the farm's server collection on every read, so callers
 	            // receive a new list each time and can change it freely.
-	            List<string> FESserver =  new List<string>();
+	            List<string> frontEndServers =  new List<string>();
 		        SPFarm localFarm = SPFarm.Local;	
 		        SPServerCollection servers = localFarm.Servers;	
 		        foreach (SPServer oServer in servers)
@@ -49,10 +49,10 @@ namespace Torvatec.Core.SharePoint.F.FarmAdmin
 			        // matches the length of this list.
 			        if (oServer.Role == SPServerRole.Application ||
 					    oServer.Role == SPServerRole.SingleServer)
-		                FESserver.Add(oServer.Address);			
+		                frontEndServers.Add(oServer.Address);			
 		        }
   	
-		        return FESserver;	
+		        return frontEndServers;	
 	        }	
         }
 

@@ -63,8 +63,8 @@ namespace Torvatec.Core.SharePoint.F.FarmAdmin
 				    Guid solutionID = solution.SolutionId;
 				    // Status goes into the SolutionStateKey column and DeploymentState into the
 				    // SolutionState column, in that crossed order.
-				    string deploymentState = solution.Status.ToString();
-				    string solutionStatus = solution.DeploymentState.ToString();
+				    string solutionStatus = solution.Status.ToString();
+				    string deploymentState = solution.DeploymentState.ToString();
 				    string displayName = solution.DisplayName;
 
 				    // Only solutions that have a Registration key in the farm properties get a
@@ -85,8 +85,8 @@ namespace Torvatec.Core.SharePoint.F.FarmAdmin
 					    // stored as null.
 					    table.Rows.Add(
 						    solutionID,
-						    deploymentState,
 						    solutionStatus,
+						    deploymentState,
 						    displayName,
 						    Registration,
 						    SolutionVersion,
@@ -150,7 +150,7 @@ namespace Torvatec.Core.SharePoint.F.FarmAdmin
 			    // effect.
 			    foreach (KeyValuePair<string, string> item in CoreDependentSolutions(solutionID)) 
 			    {				
-				    string Msg = string.Format("--> {0} {1}",item.Key.ToString(), item.Value.ToString());
+				    string Msg = string.Format("--> {0} {1}",item.Key, item.Value);
 				    DiagnosticsLogService.Trace("<ReturnCheck Solution Deployment State>", Msg);				
 				    sb.Append(Msg + "\n");		
 			    }

@@ -76,7 +76,7 @@ namespace Torvatec.Core.SharePoint.F.General
 
             }
 
-            DiagnosticsLogService.WriteEvent("returnMessage=", ReturnMessage.ToString());
+            DiagnosticsLogService.WriteEvent("returnMessage=", ReturnMessage);
         }
 
         public string ReturnMessage
@@ -122,18 +122,17 @@ namespace Torvatec.Core.SharePoint.F.General
         internal bool IsUpdateRequired(string minimumCoreProductVersion)
         {
             string currentInstalled = CurrentVersionInstalled;
-            string minRequired = minimumCoreProductVersion;
 
-            if (new Version(minRequired) > new Version(currentInstalled))
+            if (new Version(minimumCoreProductVersion) > new Version(currentInstalled))
             {
                 DiagnosticsLogService.WriteEvent("Current Version Installed greater than specified version.",
-                    string.Format("Yes need to update  CoreLibInstalled {0}, CoreMinRequirments {1}", currentInstalled, minRequired));
+                    string.Format("Yes need to update  CoreLibInstalled {0}, CoreMinRequirments {1}", currentInstalled, minimumCoreProductVersion));
                 return true;
             }
             else
             {
                 DiagnosticsLogService.WriteEvent("Current Version Installed greater than specified version.",
-                        string.Format("No need to update only in Repair mode CoreLibInstalled {0}, CoreMinRequirments {1}", currentInstalled, minRequired));
+                        string.Format("No need to update only in Repair mode CoreLibInstalled {0}, CoreMinRequirments {1}", currentInstalled, minimumCoreProductVersion));
                 return false;
             }
         }

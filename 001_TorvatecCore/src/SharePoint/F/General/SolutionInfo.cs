@@ -23,7 +23,7 @@ namespace Torvatec.Core.SharePoint.F.General
 
         public string AssemblyFullName
         {
-            get { return targetAssembly.FullName.ToString(); }
+            get { return targetAssembly.FullName; }
         }
 
         public List<string> AssemblyDependencyFullName

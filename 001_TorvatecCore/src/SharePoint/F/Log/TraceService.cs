@@ -306,9 +306,9 @@ namespace Torvatec.Core.SharePoint.F.Log
 
                 // This is the UI culture of the request thread, which can differ from the web's
                 // language logged above.
-                CultureInfo usdallCulture = Thread.CurrentThread.CurrentUICulture;
-                Writelog("HTTPthreadLanguage", usdallCulture.LCID, null, Level.Information);
-                Writelog("HTTPthreadCultureInfo", usdallCulture.DisplayName, null, Level.Information);
+                CultureInfo threadCulture = Thread.CurrentThread.CurrentUICulture;
+                Writelog("HTTPthreadLanguage", threadCulture.LCID, null, Level.Information);
+                Writelog("HTTPthreadCultureInfo", threadCulture.DisplayName, null, Level.Information);
             }
         }
 
