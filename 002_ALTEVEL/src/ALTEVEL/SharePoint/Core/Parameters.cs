@@ -1,7 +1,7 @@
 namespace ALTEVEL.SharePoint.Core
 {
     /// <summary>
-    /// project tztings
+    /// project settings
     /// </summary>
     public class Parameters
     {

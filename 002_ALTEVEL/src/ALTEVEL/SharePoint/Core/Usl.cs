@@ -15,7 +15,7 @@ namespace ALTEVEL.SharePoint.Core
         /// <summary>
         /// Holds the one and only logService.
         /// </summary>
-        private static Usl logSerivce;
+        private static Usl logService;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="Usl"/> class.
@@ -26,9 +26,9 @@ namespace ALTEVEL.SharePoint.Core
         }
 
         /// <summary>
-        /// Gets LogSerivce.
+        /// Gets LogService.
         /// </summary>
-        internal static Usl LogSerivce
+        internal static Usl LogService
         {
             // The first read creates the single farm-wide diagnostics service and every later read
             // returns that same instance; the check is not locked, so two first calls at once can
@@ -36,13 +36,13 @@ namespace ALTEVEL.SharePoint.Core
             get
             {
                 // A null field here means no log call has reached the service yet.
-                if (logSerivce == null)
+                if (logService == null)
                 {
-                    logSerivce = new Usl();
+                    logService = new Usl();
                 }
 
                 // Callers always get a non-null instance from this getter.
-                return logSerivce;
+                return logService;
             }
         }
 

@@ -137,9 +137,9 @@ namespace ALTEVEL.SharePoint.Core.AELog
                 {
                     foreach(OutputScheama dataEntry in GetOutputData)
                     {
-                        Severities Severity = dataEntry.Severity;
-                        string Message = dataEntry.Message;
-                        Exception Exception = dataEntry.Exception;
+                        Severities severity = dataEntry.Severity;
+                        string message = dataEntry.Message;
+                        Exception exception = dataEntry.Exception;
                        
 
                         writer.AddAttribute(HtmlTextWriterAttribute.Class, "raldadex-UIMsgWrapper");
@@ -147,9 +147,9 @@ namespace ALTEVEL.SharePoint.Core.AELog
 
                         writer.AddAttribute(HtmlTextWriterAttribute.Class, "raldadex-UIMsgImage");
                         // An alt attribute is set on the wrapping div rather than on the image.
-                        writer.AddAttribute(HtmlTextWriterAttribute.Alt, Severity.ToString());
+                        writer.AddAttribute(HtmlTextWriterAttribute.Alt, severity.ToString());
                         writer.RenderBeginTag(HtmlTextWriterTag.Div);
-                        writer.AddAttribute(HtmlTextWriterAttribute.Src, GetLogoImageUrl(page, Severity));
+                        writer.AddAttribute(HtmlTextWriterAttribute.Src, GetLogoImageUrl(page, severity));
                         writer.RenderBeginTag(HtmlTextWriterTag.Img);
                         writer.RenderEndTag();
                         writer.RenderEndTag();
@@ -158,17 +158,17 @@ namespace ALTEVEL.SharePoint.Core.AELog
                         writer.RenderBeginTag(HtmlTextWriterTag.Div);
                         // The message is written without HTML encoding, so markup in it is
                         // rendered.
-                        writer.Write(Message);
+                        writer.Write(message);
                         writer.RenderEndTag();
 
-                        if (Exception != null)
+                        if (exception != null)
                         {
                             writer.AddAttribute(HtmlTextWriterAttribute.Class, "raldadex-UIMsgException");
                             writer.RenderBeginTag(HtmlTextWriterTag.Div);
                             // Exception details are HTML-encoded; the stack trace, inner exception and
                             // source are shown to site administrators only.
                             bool showInternals = Microsoft.SharePoint.SPContext.Current != null && Microsoft.SharePoint.SPContext.Current.Web.UserIsSiteAdmin;
-                            writer.Write(AELocalize.GetLocalizedValuesFromCore("UIMsgDetails") + ": " + HttpUtility.HtmlEncode(Exception.Message + (showInternals ? " | " + Exception.StackTrace + " | " + Exception.InnerException + " | " + Exception.Source : string.Empty)));
+                            writer.Write(AELocalize.GetLocalizedValuesFromCore("UIMsgDetails") + ": " + HttpUtility.HtmlEncode(exception.Message + (showInternals ? " | " + exception.StackTrace + " | " + exception.InnerException + " | " + exception.Source : string.Empty)));
                             writer.RenderEndTag();
                         }
 
@@ -231,13 +231,13 @@ namespace ALTEVEL.SharePoint.Core.AELog
 
         /// <summary>Gets the logo image (Url)</summary>
         /// <param name="page">The current page</param>
-        /// <param name="serverity">The serverity</param>
+        /// <param name="severity">The severity</param>
         /// <returns>Image url</returns>
-        private string GetLogoImageUrl(Page page, Severities serverity)
+        private string GetLogoImageUrl(Page page, Severities severity)
         {
             // Each severity maps to the picture of the same name at 16 pixels; unknown values fall
             // back to Question.
-            switch (serverity)
+            switch (severity)
             {
                 case Severities.Info:
                     return AEPictures.Severity(page, AEPictures.Severities.Info, AEPictures.ImageSize.Small16Pixel);

@@ -81,7 +81,7 @@ namespace ALTEVEL.SharePoint.Core.AELog
                 // Start from an empty buffer so appended rows begin clean.
                 this.traceStringBuilder = string.Empty;
 
-                // assnd soliution info
+                // solution info
                 this.solutionInfo = new AEUtilities.SolutionInfo(this.targetAssembly, targetNamespace);
 
                 // The timer runs between log calls and is paused inside each call, so every row
@@ -95,7 +95,7 @@ namespace ALTEVEL.SharePoint.Core.AELog
                 // construction; the sections after the failing one are skipped.
                 try
                 {
-                    // assnd some basian infos
+                    // some basic infos
                     this.BaseInfo();
                     // Runs after the timer has started, so its rows carry elapsed times.
                     this.BaseEnvironment();
@@ -310,9 +310,6 @@ namespace ALTEVEL.SharePoint.Core.AELog
         /// </summary>
         private void BaseAuthenticationInfo()
         {
-            // Starts null so the delegate is built only once below.
-            SPSecurity.CodeToRunElevated runElevatedCode = null;
-
             try
             {
                 this.Writelog("AuthenticationInfo()", string.Empty, null, Level.Method);
@@ -343,23 +340,20 @@ namespace ALTEVEL.SharePoint.Core.AELog
                     this.Writelog("Current Process Identity", "NULL", null, Level.Unsuccessful);
                 }
 
-                if (runElevatedCode == null)
+                // The delegate reads the identity again under elevation, so the report shows
+                // both identities one after the other.
+                SPSecurity.CodeToRunElevated runElevatedCode = new SPSecurity.CodeToRunElevated(() =>
                 {
-                    // The delegate reads the identity again under elevation, so the report shows
-                    // both identities one after the other.
-                    runElevatedCode = new SPSecurity.CodeToRunElevated(() =>
+                    if (System.Security.Principal.WindowsIdentity.GetCurrent() != null)
                     {
-                        if (System.Security.Principal.WindowsIdentity.GetCurrent() != null)
-                        {
-                            this.Writelog("Elevated Process Identity", System.Security.Principal.WindowsIdentity.GetCurrent().Name, null, Level.Information);
-                            this.Writelog("Elevated Process Identity Auth.", System.Security.Principal.WindowsIdentity.GetCurrent().AuthenticationType, null, Level.Information);
-                        }
-                        else
-                        {
-                            this.Writelog("Elevated Process Identity", "NULL", null, Level.Unsuccessful);
-                        }
-                    });
-                }
+                        this.Writelog("Elevated Process Identity", System.Security.Principal.WindowsIdentity.GetCurrent().Name, null, Level.Information);
+                        this.Writelog("Elevated Process Identity Auth.", System.Security.Principal.WindowsIdentity.GetCurrent().AuthenticationType, null, Level.Information);
+                    }
+                    else
+                    {
+                        this.Writelog("Elevated Process Identity", "NULL", null, Level.Unsuccessful);
+                    }
+                });
 
                 // Rows written inside the elevated delegate land in the same buffer in order.
                 SPSecurity.RunWithElevatedPrivileges(runElevatedCode);

@@ -5,7 +5,7 @@ namespace ALTEVEL.SharePoint.Core.AELog
 {
     public class AEUslLog : SPDiagnosticsServiceBase
     {
-        private static AEUslLog logSerivce;
+        private static AEUslLog logService;
         protected string areaName = "AE Solution";
 
         public AEUslLog(string assemblyName) : base("AE USL Logging", SPFarm.Local)
@@ -16,12 +16,12 @@ namespace ALTEVEL.SharePoint.Core.AELog
         public AEUslLog LogSerivce(string assemblyName)
         {
             // A cached logger of another area is replaced, so each caller logs under its own name.
-            if (logSerivce == null || logSerivce.areaName != assemblyName)
+            if (logService == null || logService.areaName != assemblyName)
             {
-                logSerivce = new AEUslLog(assemblyName);
+                logService = new AEUslLog(assemblyName);
             }
 
-            return logSerivce;
+            return logService;
         }
 
         protected override IEnumerable<SPDiagnosticsArea> ProvideAreas()

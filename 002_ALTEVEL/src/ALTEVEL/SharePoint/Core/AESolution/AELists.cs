@@ -246,9 +246,9 @@ namespace ALTEVEL.SharePoint.Core.AESolution
         public static void AddViewField(SPList list, SPField field, Guid listView)
         {
             // Fails if the view id is not on the list.
-            SPView assignedToView = list.Views[listView];
-            assignedToView.ViewFields.Add(field);
-            assignedToView.Update();
+            SPView view = list.Views[listView];
+            view.ViewFields.Add(field);
+            view.Update();
         }
 
         #region Fields & Content types & Event receivers
@@ -311,10 +311,10 @@ namespace ALTEVEL.SharePoint.Core.AESolution
             foreach (CultureInfo loopLanguage in AELocalize.GetSiteLanguages(web))
             {
                 // Each site language gets its own localized name.
-                string defaultSpecifCultureResource = locManager.GetSPResource(resxKey, uint.Parse(loopLanguage.LCID.ToString()));
-                logSolution.WriteInfo("Setting localized name", defaultSpecifCultureResource);
+                string specificCultureResource = locManager.GetSPResource(resxKey, uint.Parse(loopLanguage.LCID.ToString()));
+                logSolution.WriteInfo("Setting localized name", specificCultureResource);
 
-                listContentType.NameResource.SetValueForUICulture(loopLanguage, defaultSpecifCultureResource);
+                listContentType.NameResource.SetValueForUICulture(loopLanguage, specificCultureResource);
                 listContentType.NameResource.Update();
             }
 
@@ -344,7 +344,7 @@ namespace ALTEVEL.SharePoint.Core.AESolution
             // add new receiver
             SPEventReceiverDefinition newEvent = list.EventReceivers.Add();
             // The receiver class is found through the assembly full name and the given class name.
-            newEvent.Assembly = productAssembly.FullName.ToString();
+            newEvent.Assembly = productAssembly.FullName;
             newEvent.Class = namespaceToReceiverCode;
             newEvent.Name = name;
             newEvent.Type = type;

@@ -42,9 +42,7 @@ namespace ALTEVEL.SharePoint.Core.AEStyle
         public static string TorvatecInternal(Page page, Internals internals, ImageSize size)
         {
             AESites siteInfos = new AESites("Torvatec.WebPart.AEME.F");
-            Internals available = internals;
-
-            if (available == Internals.Logo)
+            if (internals == Internals.Logo)
             {
                 // Example: size Middle32Pixel gives "AELogo32x32.gif".
                 return siteInfos.GetImageFromSiteLayout(string.Format("AELogo{0}.gif", GetSuffixSize(size)));

@@ -36,12 +36,12 @@ namespace ALTEVEL.SharePoint.Core.AEUtilities
         /// <returns>The url without the parameter.</returns>
         public static string UrlRemoveQueryStringByKey(SPContext spContext, HttpContext httpContext, string key)
         {
-            var requestUrl = spContext.Site.Url;
+            var siteUrl = spContext.Site.Url;
             // The request path is server-relative (it already holds the site's path), so it
             // resolves against the site URL's host as it is.
             var requestString = httpContext.Request.Url.PathAndQuery;
 
-            var url = new Uri(new Uri(requestUrl), requestString);
+            var url = new Uri(new Uri(siteUrl), requestString);
 
             var queryParams = HttpUtility.ParseQueryString(url.Query);
             queryParams.Remove(key);

@@ -152,7 +152,7 @@ namespace ALTEVEL.SharePoint.Core.AEUtilities
                     registryKeyValue = @"SOFTWARE\Microsoft\Shared Tools\Web Server Extensions\16.0\WSS\InstalledProducts\";
                     break;
                 default:
-                    Usl.WriteWarningDebug("No SharePoint Product is installed or found", $"{ProductVersionLong.ToString()}");
+                    Usl.WriteWarningDebug("No SharePoint Product is installed or found", ProductVersionLong.ToString());
                     return editions;
             }
 
@@ -171,15 +171,15 @@ namespace ALTEVEL.SharePoint.Core.AEUtilities
                             // values become null and are skipped via the inner catch.
                             string sharePointGuidKey = key.GetValue(productKey) as string;
 
-                            //We check if the product GUID exist in the products hastable
+                            //We check if the product GUID exist in the products hashtable
                             if (SharePointProducts[sharePointGuidKey] != null)
                             {
                                 editions.Add((Editions)SharePointProducts[sharePointGuidKey]);
-                                Usl.WriteInfoDebug($"Installed SharePoint detected", $"{SharePointProducts[sharePointGuidKey].ToString()}");
+                                Usl.WriteInfoDebug("Installed SharePoint detected", SharePointProducts[sharePointGuidKey].ToString());
                             }
                             else
                             {
-                                Usl.WriteWarningDebug($"Unknown Installed SharePoint detected", sharePointGuidKey.ToString());
+                                Usl.WriteWarningDebug("Unknown Installed SharePoint detected", sharePointGuidKey);
                             }
                         }
                         catch (Exception ex)
@@ -241,9 +241,9 @@ namespace ALTEVEL.SharePoint.Core.AEUtilities
                 SPFarm farm = SPFarm.Local;
                 // BuildVersion as text starts with the major version, e.g. "15.0.4569.1000" gives
                 // "15", then 2013.
-                string shortProductVersion = Convert.ToString(farm.BuildVersion);
+                string buildVersion = Convert.ToString(farm.BuildVersion);
                 // Assumes a two-digit major version; a shorter string throws in Substring.
-                return ConvertSPVersionShortToLong(Int32.Parse(shortProductVersion.Substring(0, 2)));
+                return ConvertSPVersionShortToLong(Int32.Parse(buildVersion.Substring(0, 2)));
             }
         }
 
@@ -256,7 +256,7 @@ namespace ALTEVEL.SharePoint.Core.AEUtilities
             get
             {
                 // Constant, not read from the farm, so any check against 16 always passes.
-                return Convert.ToInt16(16);
+                return 16;
             }
         }
 
@@ -281,8 +281,7 @@ namespace ALTEVEL.SharePoint.Core.AEUtilities
         /// <returns>une valeur du type BaseEdition (Foundation, Standard ou Enterprise)</returns>
         private static BaseEdition GetEdition(Editions sharePointProduct)
         {
-            Editions val = sharePointProduct;
-            switch (val)
+            switch (sharePointProduct)
             {
                 case Editions.SharePointServer2010Enterprise:
                     return BaseEdition.Enterprise;

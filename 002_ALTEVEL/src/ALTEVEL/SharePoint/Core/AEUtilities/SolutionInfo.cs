@@ -39,7 +39,7 @@ namespace ALTEVEL.SharePoint.Core.AEUtilities
         /// <summary>Returns the full name of the assembly</summary>
         public string AssemblyFullName
         {
-            get { return targetAssembly.FullName.ToString(); }
+            get { return targetAssembly.FullName; }
         }
 
         /// <summary>Returns the assembly dependencies as List of full name</summary>
