@@ -97,11 +97,9 @@ namespace Torvatec.WebPart.Aeme.F.Class
         /// <returns></returns>
         internal static string GetPropertyBagPrefix(SPWeb web)
         {
-            string prefix = string.Empty;
             // Keys are scoped by web ID, e.g. "Torvatec.WebPart.AEME.F_<web guid>_KeySample1", so
             // webs never share values.
-            prefix = @"Torvatec.WebPart.AEME.F" + "_" + web.ID + "_";
-            return prefix;
+            return @"Torvatec.WebPart.AEME.F" + "_" + web.ID + "_";
         }
 
         /// <summary>
@@ -115,7 +113,7 @@ namespace Torvatec.WebPart.Aeme.F.Class
 
             try
             {
-                var stringXml = Convert.ToString(Get(Web, key));
+                var stringXml = Get(Web, key);
                 // A missing or empty value gives a null stream, not an error message.
                 if (string.IsNullOrEmpty(stringXml))
                     return myConfigStream;
@@ -249,11 +247,11 @@ namespace Torvatec.WebPart.Aeme.F.Class
                 List<string> deleteKeys = new List<string>();
                 // Keys are collected first because the property bag cannot be changed while it is
                 // being enumerated.
-                foreach (DictionaryEntry key in web.AllProperties)
+                foreach (DictionaryEntry entry in web.AllProperties)
                 {
-                    var str = Convert.ToString(key.Key);
+                    var str = Convert.ToString(entry.Key);
                     if (str.StartsWith(prefix))
-                        deleteKeys.Add(key.Key.ToString());
+                        deleteKeys.Add(entry.Key.ToString());
                 }
 
                 if (deleteKeys.Count > 0)

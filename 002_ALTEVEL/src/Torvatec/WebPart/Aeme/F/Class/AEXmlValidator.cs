@@ -79,10 +79,10 @@ namespace Torvatec.WebPart.Aeme.F.Class
                 // remote fetches.
                 if (this.type == InputType.File)
                 {
-                    var xurl = new XmlUrlResolver();
-                    xurl.Credentials = CredentialCache.DefaultCredentials;
+                    var urlResolver = new XmlUrlResolver();
+                    urlResolver.Credentials = CredentialCache.DefaultCredentials;
 
-                    settings.XmlResolver = xurl;
+                    settings.XmlResolver = urlResolver;
 
                     // Read XML
                     using (XmlReader reader = XmlReader.Create(this.xmlSource, settings))

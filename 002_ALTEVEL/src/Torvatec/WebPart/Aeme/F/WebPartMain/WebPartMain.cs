@@ -184,13 +184,13 @@ namespace Torvatec.WebPart.Aeme.F.WebPartMain {
                     // .Net Redirect not possible because of SharePoint modal Dialog and Frames.
                     // * http://blogs.msdn.com/b/sharepoint/archive/2006/09/26/773417.aspx
 
-                    HttpContext siteContent = HttpContext.Current;
-                    string redirectUrlQueryStringCodeMain = Page.Request.QueryString[RequestUrlRedirect];
+                    HttpContext httpContext = HttpContext.Current;
+                    string redirectUrlQueryString = Page.Request.QueryString[RequestUrlRedirect];
                     // Only a link of the forms the editor accepts is navigated to.
-                    if (AECommonOps.IsNavigableUrl(redirectUrlQueryStringCodeMain))
-                        siteContent.Response.Write("<script type='text/javascript'>window.frameElement.navigateParent('" + HttpUtility.JavaScriptStringEncode(redirectUrlQueryStringCodeMain) + "')</script>");
-                    siteContent.Response.Flush();
-                    siteContent.Response.End();
+                    if (AECommonOps.IsNavigableUrl(redirectUrlQueryString))
+                        httpContext.Response.Write("<script type='text/javascript'>window.frameElement.navigateParent('" + HttpUtility.JavaScriptStringEncode(redirectUrlQueryString) + "')</script>");
+                    httpContext.Response.Flush();
+                    httpContext.Response.End();
 
                 }
                 else if (Page.Request.QueryString[RequestUrlWebPartLaunchMode] ==
@@ -198,26 +198,26 @@ namespace Torvatec.WebPart.Aeme.F.WebPartMain {
                     // .Net Redirect not possible because of SharePoint modal Dialog and Frames.
                     // * http://blogs.msdn.com/b/sharepoint/archive/2006/09/26/773417.aspx
 
-                    HttpContext siteContent = HttpContext.Current;
+                    HttpContext httpContext = HttpContext.Current;
                     string redirectUrlQueryString = Page.Request.QueryString[RequestUrlRedirect];
                     if (AECommonOps.IsNavigableUrl(redirectUrlQueryString))
-                        siteContent.Response.Write("<script type='text/javascript'>window.open('" + HttpUtility.JavaScriptStringEncode(redirectUrlQueryString) + "')</script>");
-                    siteContent.Response.Flush();
-                    siteContent.Response.End();
+                        httpContext.Response.Write("<script type='text/javascript'>window.open('" + HttpUtility.JavaScriptStringEncode(redirectUrlQueryString) + "')</script>");
+                    httpContext.Response.Flush();
+                    httpContext.Response.End();
                 }
                 else if (Page.Request.QueryString[RequestUrlWebPartNavigateBack] == "Back") {
                     // navigate back in sub navigation
-                    HttpContext siteContent = HttpContext.Current;
-                    siteContent.Response.Write("<script type='text/javascript'>javascript:history.back();</script>");
-                    siteContent.Response.Flush();
-                    siteContent.Response.End();
+                    HttpContext httpContext = HttpContext.Current;
+                    httpContext.Response.Write("<script type='text/javascript'>javascript:history.back();</script>");
+                    httpContext.Response.Flush();
+                    httpContext.Response.End();
                 }
                 else if (Page.Request.QueryString[RequestUrlWebPartNavigateBack] == "Close") {
                     // close the sub navigation
-                    HttpContext siteContent = HttpContext.Current;
-                    siteContent.Response.Write("<script type='text/javascript'>window.frameElement.commitPopup();</script>");
-                    siteContent.Response.Flush();
-                    siteContent.Response.End();
+                    HttpContext httpContext = HttpContext.Current;
+                    httpContext.Response.Write("<script type='text/javascript'>window.frameElement.commitPopup();</script>");
+                    httpContext.Response.Flush();
+                    httpContext.Response.End();
                 }
             }
 
@@ -320,7 +320,7 @@ namespace Torvatec.WebPart.Aeme.F.WebPartMain {
 
 
             // Supress no tiles available info
-            base.BaseViewID = int.Parse("10").ToString();
+            base.BaseViewID = "10";
 
         }
 
@@ -564,43 +564,43 @@ namespace Torvatec.WebPart.Aeme.F.WebPartMain {
                     string searchFilter = string.Format("Enabled = true AND NavLevel = '{0}'", AEPropertyDataSource.HelperNavigationLevels.MainNavigation.ToString());
                     string sortFields = "Order ASC";
 
-                    foreach (DataRow dairyEntry in aeSourceConfig.Select(searchFilter, sortFields)) {
-                        tileHelper.Title = Convert.ToString(dairyEntry["Title"]);
-                        tileHelper.Description = Convert.ToString(dairyEntry["Description"]);
-                        tileHelper.ImageUrl = AEBaseCommon.GetSiteRelativeCollectionPath(Convert.ToString(dairyEntry["ImageUrl"]));
+                    foreach (DataRow configRow in aeSourceConfig.Select(searchFilter, sortFields)) {
+                        tileHelper.Title = Convert.ToString(configRow["Title"]);
+                        tileHelper.Description = Convert.ToString(configRow["Description"]);
+                        tileHelper.ImageUrl = AEBaseCommon.GetSiteRelativeCollectionPath(Convert.ToString(configRow["ImageUrl"]));
 
-                        if (Convert.ToString(dairyEntry["NavType"]) ==
+                        if (Convert.ToString(configRow["NavType"]) ==
                             AEPropertyDataSource.HelperNavigationTypes.Navigation.ToString()) {
 
                             // launch in SubNavigation
 
                             tileHelper.LaunchBehaviour = TileLaunchBehavior.OpenInSamePageWrappedInDialog;
                             tileHelper.DestinationUrl = string.Format("{0}?{1}={2}&{3}={4}&color={5}", this.subNavigationUrlSys,
-                                RequestUrlConfig, aeSourceConfig.Rows.IndexOf(dairyEntry),
+                                RequestUrlConfig, aeSourceConfig.Rows.IndexOf(configRow),
                                 RequestUrlWebPartSourceId, GetWebPartGuiId, propertyBackgroundColor.Replace("#","¬"));
                         }
                         else {
                             // link directly to target url
-                            tileHelper.DestinationUrl = Convert.ToString(dairyEntry["Link"]);
+                            tileHelper.DestinationUrl = Convert.ToString(configRow["Link"]);
 
-                            if (Convert.ToString(dairyEntry["LaunchMode"]) ==
+                            if (Convert.ToString(configRow["LaunchMode"]) ==
                                 AEPropertyDataSource.HelperLaunchModeLevels.MainPage.ToString()) {
 
                                 // link at web part main page
                                 tileHelper.LaunchBehaviour = TileLaunchBehavior.OpenInSamePage;
                             }
 
-                            if (Convert.ToString(dairyEntry["LaunchMode"]) ==
+                            if (Convert.ToString(configRow["LaunchMode"]) ==
                                 AEPropertyDataSource.HelperLaunchModeLevels.NewPage.ToString()) {
                                 tileHelper.LaunchBehaviour = TileLaunchBehavior.OpenInNewWindow;
                             }
 
-                            if (Convert.ToString(dairyEntry["LaunchMode"]) ==
+                            if (Convert.ToString(configRow["LaunchMode"]) ==
                                 AEPropertyDataSource.HelperLaunchModeLevels.Dialog.ToString()) {
                                 tileHelper.LaunchBehaviour = TileLaunchBehavior.OpenInSamePageWrappedInDialog;
                             }
                         }
-                        tileHelper.OderId = Convert.ToInt16(dairyEntry["Order"]);
+                        tileHelper.OrderId = Convert.ToInt16(configRow["Order"]);
                         tileHelper.AddTile();
                     }
                 }
@@ -639,7 +639,7 @@ namespace Torvatec.WebPart.Aeme.F.WebPartMain {
                             tileHelper.ImageUrl = backButtonImageUrl;
                         }
 
-                        tileHelper.OderId = 0;
+                        tileHelper.OrderId = 0;
                         tileHelper.DestinationUrl = string.Format("{0}?{1}=Back&{2}=Back", this.subNavigationUrlSys,
                             RequestUrlWebPartNavigateBack, RequestUrlRedirect);
                         tileHelper.AddTile();
@@ -658,7 +658,7 @@ namespace Torvatec.WebPart.Aeme.F.WebPartMain {
                             tileHelper.ImageUrl = closeButtonImageUrl;
                         }
 
-                        tileHelper.OderId = 9999;
+                        tileHelper.OrderId = 9999;
                         tileHelper.DestinationUrl = string.Format("{0}?{1}=Close&{2}=Close", this.subNavigationUrlSys,
                             RequestUrlWebPartNavigateBack, RequestUrlRedirect);
                         tileHelper.AddTile();
@@ -668,68 +668,68 @@ namespace Torvatec.WebPart.Aeme.F.WebPartMain {
 
                     string groupId = this.Page.Request.QueryString[RequestUrlConfig];
 
-                    string searchFilter2 = string.Empty;
-                    string sortFields2 = "Order ASC";
+                    string searchFilter = string.Empty;
+                    string sortFields = "Order ASC";
 
                     // get main navigation entries
                     if (string.IsNullOrEmpty(groupId)) {
-                        searchFilter2 = string.Format(
+                        searchFilter = string.Format(
                                "Enabled = true AND NavLevel = '{0}'",
                                AEPropertyDataSource.HelperNavigationLevels.MainNavigation.ToString());
                     }
                     else {
                         // sub navigation entries of the selected parent
-                        searchFilter2 = string.Format(
+                        searchFilter = string.Format(
                                "Enabled = true AND NavLevel = '{0}' AND NavParent = '{1}'",
                                AEPropertyDataSource.HelperNavigationLevels.SubNavigation.ToString(), groupId.Replace("'", "''"));
                     }
 
 
-                    foreach (DataRow dairyEntry in aeConfigSiteProperty.Select(searchFilter2, sortFields2)) {
-                        tileHelper.Title = Convert.ToString(dairyEntry["Title"]);
-                        tileHelper.Description = Convert.ToString(dairyEntry["Description"]);
-                        tileHelper.ImageUrl = AEBaseCommon.GetSiteRelativeCollectionPath(Convert.ToString(dairyEntry["ImageUrl"]));
-                        tileHelper.OderId = Convert.ToInt16(dairyEntry["Order"]);
+                    foreach (DataRow configRow in aeConfigSiteProperty.Select(searchFilter, sortFields)) {
+                        tileHelper.Title = Convert.ToString(configRow["Title"]);
+                        tileHelper.Description = Convert.ToString(configRow["Description"]);
+                        tileHelper.ImageUrl = AEBaseCommon.GetSiteRelativeCollectionPath(Convert.ToString(configRow["ImageUrl"]));
+                        tileHelper.OrderId = Convert.ToInt16(configRow["Order"]);
 
-                        if (Convert.ToString(dairyEntry["NavType"]) ==
+                        if (Convert.ToString(configRow["NavType"]) ==
                             AEPropertyDataSource.HelperNavigationTypes.Navigation.ToString()) {
                             // destination url
                             tileHelper.LaunchBehaviour = TileLaunchBehavior.OpenInSamePage;
                             tileHelper.DestinationUrl = string.Format("{0}?{1}={2}&{3}={4}&{5}=false&IsDlg=1", this.subNavigationUrlSys,
-                                RequestUrlConfig, Convert.ToString(aeConfigSiteProperty.Rows.IndexOf(dairyEntry)),
+                                RequestUrlConfig, Convert.ToString(aeConfigSiteProperty.Rows.IndexOf(configRow)),
                                 RequestUrlWebPartSourceId, this.Page.Request.QueryString[RequestUrlWebPartSourceId], RequestUrlInitialCallSubNav);
 
                         }
                         else {
                             // destination url
-                            tileHelper.DestinationUrl = Convert.ToString(dairyEntry["Link"]);
+                            tileHelper.DestinationUrl = Convert.ToString(configRow["Link"]);
 
-                            if (Convert.ToString(dairyEntry["LaunchMode"]) ==
+                            if (Convert.ToString(configRow["LaunchMode"]) ==
                                 AEPropertyDataSource.HelperLaunchModeLevels.MainPage.ToString()) {
                                 // To redirect at main web part page the sub navigation is called as a launch url --> {0}?{1}={2}&{3}={4}
                                 tileHelper.DestinationUrl = string.Format("{0}?{1}={2}&{3}={4}",
                                     this.subNavigationUrlSys,
-                                    RequestUrlRedirect, HttpUtility.UrlEncode(Convert.ToString(dairyEntry["Link"])),
+                                    RequestUrlRedirect, HttpUtility.UrlEncode(Convert.ToString(configRow["Link"])),
                                     RequestUrlWebPartLaunchMode, AEPropertyDataSource.HelperLaunchModeLevels.MainPage.ToString());
 
                                 tileHelper.LaunchBehaviour = TileLaunchBehavior.OpenInSamePage;
                             }
 
-                            if (Convert.ToString(dairyEntry["LaunchMode"]) ==
+                            if (Convert.ToString(configRow["LaunchMode"]) ==
                                 AEPropertyDataSource.HelperLaunchModeLevels.NewPage.ToString()) {
                                 tileHelper.LaunchBehaviour = TileLaunchBehavior.OpenInNewWindow;
                             }
 
-                            if (Convert.ToString(dairyEntry["LaunchMode"]) ==
+                            if (Convert.ToString(configRow["LaunchMode"]) ==
                                 AEPropertyDataSource.HelperLaunchModeLevels.Dialog.ToString()) {
                                 // add param IsDlg=1
 
-                                int f = Convert.ToString(dairyEntry["Link"]).IndexOf('?');
-                                if (f == -1) {
-                                    tileHelper.DestinationUrl = string.Format("{0}?IsDlg=1&{1}=false&{2}={3}&{4}={5}", Convert.ToString(dairyEntry["Link"]), RequestUrlInitialCallSubNav, RequestUrlWebPartSourceId, this.Page.Request.QueryString[RequestUrlWebPartSourceId], RequestUrlConfig, this.Page.Request.QueryString[RequestUrlConfig]);
+                                int queryStart = Convert.ToString(configRow["Link"]).IndexOf('?');
+                                if (queryStart == -1) {
+                                    tileHelper.DestinationUrl = string.Format("{0}?IsDlg=1&{1}=false&{2}={3}&{4}={5}", Convert.ToString(configRow["Link"]), RequestUrlInitialCallSubNav, RequestUrlWebPartSourceId, this.Page.Request.QueryString[RequestUrlWebPartSourceId], RequestUrlConfig, this.Page.Request.QueryString[RequestUrlConfig]);
                                 }
                                 else {
-                                    tileHelper.DestinationUrl = string.Format("{0}&IsDlg=1&{1}=false&{2}={3}&{4}={5}", Convert.ToString(dairyEntry["Link"]), RequestUrlInitialCallSubNav, RequestUrlWebPartSourceId, this.Page.Request.QueryString[RequestUrlWebPartSourceId], RequestUrlConfig, this.Page.Request.QueryString[RequestUrlConfig]);
+                                    tileHelper.DestinationUrl = string.Format("{0}&IsDlg=1&{1}=false&{2}={3}&{4}={5}", Convert.ToString(configRow["Link"]), RequestUrlInitialCallSubNav, RequestUrlWebPartSourceId, this.Page.Request.QueryString[RequestUrlWebPartSourceId], RequestUrlConfig, this.Page.Request.QueryString[RequestUrlConfig]);
                                 }
 
                                 tileHelper.LaunchBehaviour = TileLaunchBehavior.OpenInSamePage;
@@ -824,16 +824,16 @@ namespace Torvatec.WebPart.Aeme.F.WebPartMain {
         /// Read Site Properties and return as Data Table
         /// </summary>
         private DataTable GetConfigSiteProperty(string webPartGuiId) {
-            using (DataSet executeeSettings = new DataSet()) {
-                executeeSettings.ReadXml(
+            using (DataSet configDataSet = new DataSet()) {
+                configDataSet.ReadXml(
                     AEProperties.GetAsXmlStream(SPContext.Current.Site.RootWeb,
                         AEProperties.PropertyKey.DataSourceConfig, webPartGuiId));
 
-                if (executeeSettings.Tables.Count == 0 || executeeSettings.Tables[0] == null) {
+                if (configDataSet.Tables.Count == 0 || configDataSet.Tables[0] == null) {
                     throw new ArgumentException();
                 }
 
-                return executeeSettings.Tables[0];
+                return configDataSet.Tables[0];
             }
         }
 

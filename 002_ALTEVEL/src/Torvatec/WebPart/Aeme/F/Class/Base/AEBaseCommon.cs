@@ -186,10 +186,8 @@ namespace Torvatec.WebPart.Aeme.F.Class.Base
         {
             get
             {
-                string workspaceResult = string.Empty;
                 // Always returns the fixed value, so the install check never throws.
-                workspaceResult = "SP16F";
-                return workspaceResult;
+                return "SP16F";
             }
         }
     }

@@ -82,20 +82,17 @@ namespace Torvatec.WebPart.Aeme.F.WebPartMain.Class
         /// <returns>Value as XML-Stream</returns>
         internal static MemoryStream GetAsXmlStream(SPWeb web, PropertyKey property, string sourceWebPartId)
         {
-            MemoryStream returnedStream = null;
-            string value = Convert.ToString(AEProperties.Get(web, property, sourceWebPartId));
+            string value = AEProperties.Get(web, property, sourceWebPartId);
 
             // Returns null rather than an empty stream when nothing is stored, so callers must
             // check for null.
             if (string.IsNullOrEmpty(value))
             {
-                return returnedStream;
+                return null;
             }
 
             byte[] valueBytes = Encoding.UTF8.GetBytes(value);
-            returnedStream = new MemoryStream(valueBytes);
-
-            return returnedStream;
+            return new MemoryStream(valueBytes);
         }
 
         /// <summary>Remove the property</summary>
@@ -118,12 +115,7 @@ namespace Torvatec.WebPart.Aeme.F.WebPartMain.Class
         /// <returns>The inherited prefix</returns>
         protected static string GetPropertyBagPrefix(SPWeb web)
         {
-
-            string prefix = string.Empty;
-
-            prefix = "Torvatec.WebPart.AEME.F" + "_" + web.ID + "_";
-
-            return prefix;
+            return "Torvatec.WebPart.AEME.F" + "_" + web.ID + "_";
         }
 
         /// <summary>The returns the property bag key</summary>
@@ -135,8 +127,7 @@ namespace Torvatec.WebPart.Aeme.F.WebPartMain.Class
         {
             // Example: prefix "Torvatec.WebPart.AEME.F_{webId}_", part id "P1" and key NavPosition
             // give "Torvatec.WebPart.AEME.F_{webId}_P1_NavPosition".
-            string strReturn = string.Format("{0}{1}_{2}", GetPropertyBagPrefix(web), sourceWebPartId, parameter);
-            return strReturn;
+            return string.Format("{0}{1}_{2}", GetPropertyBagPrefix(web), sourceWebPartId, parameter);
         }
     }
 }

@@ -766,13 +766,13 @@ namespace Torvatec.WebPart.Aeme.F.WebPartMain.Class
         TableCell cellInternalName = (TableCell)columnInternalName.TextBoxControl.Parent;
 
         // RequiredFieldValidator
-        RequiredFieldValidator validatorTitle = new RequiredFieldValidator();
-        validatorTitle.ID = "CtrlValidationConfigInternalName";
-        validatorTitle.ControlToValidate = columnInternalName.TextBoxControl.ID;
-        validatorTitle.Display = ValidatorDisplay.Dynamic;
-        validatorTitle.ErrorMessage = String.Format("</br><span style='color:red'>{0}</span>", AEBaseCommon.GetSPResource("WebPartMainPropertyDSReqValGen"));
+        RequiredFieldValidator validatorInternalName = new RequiredFieldValidator();
+        validatorInternalName.ID = "CtrlValidationConfigInternalName";
+        validatorInternalName.ControlToValidate = columnInternalName.TextBoxControl.ID;
+        validatorInternalName.Display = ValidatorDisplay.Dynamic;
+        validatorInternalName.ErrorMessage = String.Format("</br><span style='color:red'>{0}</span>", AEBaseCommon.GetSPResource("WebPartMainPropertyDSReqValGen"));
 
-        cellInternalName.Controls.Add(validatorTitle);
+        cellInternalName.Controls.Add(validatorInternalName);
         #endregion Internal Name
 
 
@@ -781,13 +781,13 @@ namespace Torvatec.WebPart.Aeme.F.WebPartMain.Class
         TableCell cellTitle = (TableCell)columnTitle.TextBoxControl.Parent;
 
         // RequiredFieldValidator
-        RequiredFieldValidator validatorName = new RequiredFieldValidator();
-        validatorName.ID = "CtrlValidationConfigName";
-        validatorName.ControlToValidate = columnTitle.TextBoxControl.ID;
-        validatorName.Display = ValidatorDisplay.Dynamic;
-        validatorName.ErrorMessage = String.Format("</br><span style='color:red'>{0}</span>", AEBaseCommon.GetSPResource("WebPartMainPropertyDSReqValGen"));
+        RequiredFieldValidator validatorTitle = new RequiredFieldValidator();
+        validatorTitle.ID = "CtrlValidationConfigName";
+        validatorTitle.ControlToValidate = columnTitle.TextBoxControl.ID;
+        validatorTitle.Display = ValidatorDisplay.Dynamic;
+        validatorTitle.ErrorMessage = String.Format("</br><span style='color:red'>{0}</span>", AEBaseCommon.GetSPResource("WebPartMainPropertyDSReqValGen"));
 
-        cellTitle.Controls.Add(validatorName);
+        cellTitle.Controls.Add(validatorTitle);
         #endregion Title
 
 
@@ -863,14 +863,14 @@ namespace Torvatec.WebPart.Aeme.F.WebPartMain.Class
         // The dropdown is the first control in the cell. AutoPostBack lets the parent row be shown
         // or hidden on the server. The handler must be attached in ItemCreated on every request,
         // otherwise its event is not raised on postback.
-        DropDownList navLevelControl = (DropDownList)((GridEditableItem)e.Item)["NavLevel"].Controls[0];
+        DropDownList navLevelControl = (DropDownList)editItem["NavLevel"].Controls[0];
         navLevelControl.AutoPostBack = true;
         navLevelControl.SelectedIndexChanged += new EventHandler(NavLevel_SelectedIndexChanged);
         TableCell cellNavLevel = (TableCell)navLevelControl.Parent;
         cellNavLevel.Controls.Add(AEBasePropertyControls.GetHelpIcon(AEBaseCommon.GetSPResource("WebPartMainPropertyDSColumnNavLevel"), "http://docs.example/org/Support/HelpDocu/Pages/AEME.F/DataSourceConfigNavLevel.aspx"));
 
 
-        DropDownList typeControl = (DropDownList)((GridEditableItem)e.Item)["NavType"].Controls[0];
+        DropDownList typeControl = (DropDownList)editItem["NavType"].Controls[0];
         typeControl.AutoPostBack = true;
         typeControl.SelectedIndexChanged += new EventHandler(NavType_SelectedIndexChanged);
         TableCell cellNavType = (TableCell)typeControl.Parent;
@@ -893,7 +893,7 @@ namespace Torvatec.WebPart.Aeme.F.WebPartMain.Class
       DropDownList navLevelControl = sender as DropDownList;
       GridEditFormItem editItem = navLevelControl.NamingContainer as GridEditFormItem;
 
-      GridDropDownListColumnEditor columnParent = (GridDropDownListColumnEditor)((GridEditableItem)editItem).EditManager.GetColumnEditor("NavParent");
+      GridDropDownListColumnEditor columnParent = (GridDropDownListColumnEditor)editItem.EditManager.GetColumnEditor("NavParent");
       TableCell cellParent = (TableCell)columnParent.DropDownListControl.Parent;
       TableRow rowParent = (TableRow)cellParent.Parent;
       cellParent.Controls.Add(AEBasePropertyControls.GetHelpIcon(AEBaseCommon.GetSPResource("WebPartMainPropertyDSColumnNavParent"), "http://docs.example/org/Support/HelpDocu/Pages/AEME.F/DataSourceConfigNavParent.aspx"));
@@ -921,14 +921,14 @@ namespace Torvatec.WebPart.Aeme.F.WebPartMain.Class
       DropDownList navTypeControl = sender as DropDownList;
       GridEditFormItem editItem = navTypeControl.NamingContainer as GridEditFormItem; 
 
-      GridTextBoxColumnEditor columnLink = (GridTextBoxColumnEditor)((GridEditableItem)editItem).EditManager.GetColumnEditor("Link");
-      ((GridTextColumnEditor)columnLink).Text = string.Empty;
+      GridTextBoxColumnEditor columnLink = (GridTextBoxColumnEditor)editItem.EditManager.GetColumnEditor("Link");
+      columnLink.Text = string.Empty;
       TableCell cellLink = (TableCell)columnLink.TextBoxControl.Parent;
-      TableRow rowParent1 = (TableRow)cellLink.Parent;
+      TableRow rowLink = (TableRow)cellLink.Parent;
 
-      GridDropDownListColumnEditor columnLaunchMode = (GridDropDownListColumnEditor)((GridEditableItem)editItem).EditManager.GetColumnEditor("LaunchMode");
+      GridDropDownListColumnEditor columnLaunchMode = (GridDropDownListColumnEditor)editItem.EditManager.GetColumnEditor("LaunchMode");
       TableCell cellLaunchMode = (TableCell)columnLaunchMode.DropDownListControl.Parent;
-      TableRow rowParent2 = (TableRow)cellLaunchMode.Parent;
+      TableRow rowLaunchMode = (TableRow)cellLaunchMode.Parent;
       cellLaunchMode.Controls.Add(AEBasePropertyControls.GetHelpIcon(AEBaseCommon.GetSPResource("WebPartMainPropertyDSColumnLaunchMode"), "http://docs.example/org/Support/HelpDocu/Pages/AEME.F/DataSourceConfigLaunchMode.aspx"));
 
 
@@ -936,14 +936,14 @@ namespace Torvatec.WebPart.Aeme.F.WebPartMain.Class
       if (navTypeControl.Text == HelperNavigationTypes.Navigation.ToString())
       {
         //Hide
-        rowParent1.Visible = false;
-        rowParent2.Visible = false;
+        rowLink.Visible = false;
+        rowLaunchMode.Visible = false;
       }
       else
       {
         //Show
-        rowParent1.Visible = true;
-        rowParent2.Visible = true;
+        rowLink.Visible = true;
+        rowLaunchMode.Visible = true;
       }
     }
     #endregion GridItemCreated
@@ -1020,8 +1020,8 @@ namespace Torvatec.WebPart.Aeme.F.WebPartMain.Class
         navLevelControl.Items.Insert(1, new ListItem(NavigationLevels(HelperNavigationLevels.SubNavigation), HelperNavigationLevels.SubNavigation.ToString()));
 
         // checking the link for selecting default value if it item is in edit 
-        string detectParentControlLevel = Convert.ToString(System.Web.UI.DataBinder.Eval(e.Item.DataItem, "NavLevel"));
-        navLevelControl.SelectedValue = detectParentControlLevel;
+        string navLevelValue = Convert.ToString(System.Web.UI.DataBinder.Eval(e.Item.DataItem, "NavLevel"));
+        navLevelControl.SelectedValue = navLevelValue;
         #endregion Level
 
 
@@ -1034,8 +1034,8 @@ namespace Torvatec.WebPart.Aeme.F.WebPartMain.Class
         navTypeControl.Items.Insert(1, new ListItem(NavigationTypes(HelperNavigationTypes.DirectLink), HelperNavigationTypes.DirectLink.ToString()));
 
         // checking the link for selecting default value if it item is in edit 
-        string detectTypeControlLink = Convert.ToString(System.Web.UI.DataBinder.Eval(e.Item.DataItem, "NavType"));
-        navTypeControl.SelectedValue = detectTypeControlLink;
+        string navTypeValue = Convert.ToString(System.Web.UI.DataBinder.Eval(e.Item.DataItem, "NavType"));
+        navTypeControl.SelectedValue = navTypeValue;
         #endregion Type
 
 
@@ -1043,18 +1043,18 @@ namespace Torvatec.WebPart.Aeme.F.WebPartMain.Class
         GridDropDownListColumnEditor parentEditor = (GridDropDownListColumnEditor)editMan.GetColumnEditor("NavParent");
         DropDownList parentControl = parentEditor.DropDownListControl;
 
-        Int32 formInsert = 0;
+        Int32 insertIndex = 0;
         // Parent choices are rebuilt from the current table each time, so keys are row positions
         // as of this request.
         foreach (KeyValuePair<Int32, string> listItem in GetParentLevels(configDt))
         {
-          parentControl.Items.Insert(formInsert, new ListItem(listItem.Value, listItem.Key.ToString()));
-          formInsert++;
+          parentControl.Items.Insert(insertIndex, new ListItem(listItem.Value, listItem.Key.ToString()));
+          insertIndex++;
         }
-        string detectParentControlValue = Convert.ToString(System.Web.UI.DataBinder.Eval(e.Item.DataItem, "NavParent"));
+        string navParentValue = Convert.ToString(System.Web.UI.DataBinder.Eval(e.Item.DataItem, "NavParent"));
         // A main-level entry has no parent: its empty value is not among the choices.
-        if (parentControl.Items.FindByValue(detectParentControlValue) != null)
-          parentControl.SelectedValue = detectParentControlValue;
+        if (parentControl.Items.FindByValue(navParentValue) != null)
+          parentControl.SelectedValue = navParentValue;
         #endregion Parent
 
 
@@ -1068,37 +1068,37 @@ namespace Torvatec.WebPart.Aeme.F.WebPartMain.Class
         launchModeControl.Items.Insert(2, new ListItem(NavigationLaunchModeLevels(HelperLaunchModeLevels.Dialog), HelperLaunchModeLevels.Dialog.ToString()));
 
         // checking the link for selecting default value if it item is in edit 
-        string detectLaunchModeValue = Convert.ToString(System.Web.UI.DataBinder.Eval(e.Item.DataItem, "LaunchMode"));
-        launchModeControl.SelectedValue = detectLaunchModeValue;
+        string launchModeValue = Convert.ToString(System.Web.UI.DataBinder.Eval(e.Item.DataItem, "LaunchMode"));
+        launchModeControl.SelectedValue = launchModeValue;
         #endregion LaunchMode
 
 
         #region Disable Dropdown
         GridTextBoxColumnEditor urlEditor = (GridTextBoxColumnEditor)editMan.GetColumnEditor("Link");
         TableCell cellParent = (TableCell)parentEditor.DropDownListControl.Parent;
-        TableRow rowParent1 = (TableRow)cellParent.Parent;
+        TableRow rowParent = (TableRow)cellParent.Parent;
         // Sets the initial visibility to match the stored values. The postback handlers above
         // apply the same rules when the selection changes.
         if (navLevelControl.SelectedValue == HelperNavigationLevels.MainNavigation.ToString())
-          rowParent1.Visible = false;
+          rowParent.Visible = false;
         else
-          rowParent1.Visible = true;
+          rowParent.Visible = true;
 
 
         TableCell cellUrl = (TableCell)urlEditor.TextBoxControl.Parent;
-        TableRow rowParent2 = (TableRow)cellUrl.Parent;
+        TableRow rowLink = (TableRow)cellUrl.Parent;
         if (navTypeControl.SelectedValue == HelperNavigationTypes.Navigation.ToString())
-          rowParent2.Visible = false;
+          rowLink.Visible = false;
         else
-          rowParent2.Visible = true;
+          rowLink.Visible = true;
 
 
-        TableCell cellParent1 = (TableCell)launchModeEditor.DropDownListControl.Parent;
-        TableRow rowParent3 = (TableRow)cellParent1.Parent;
+        TableCell cellLaunchMode = (TableCell)launchModeEditor.DropDownListControl.Parent;
+        TableRow rowLaunchMode = (TableRow)cellLaunchMode.Parent;
         if (navTypeControl.SelectedValue == HelperNavigationTypes.Navigation.ToString())
-          rowParent3.Visible = false;
+          rowLaunchMode.Visible = false;
         else
-          rowParent3.Visible = true;
+          rowLaunchMode.Visible = true;
         #endregion Disable Dropdown
       }
       #endregion Enum & Dropdown bei Edit-Status
@@ -1120,8 +1120,8 @@ namespace Torvatec.WebPart.Aeme.F.WebPartMain.Class
         GridEditableItem editItem = e.Item as GridEditableItem;
         GridEditManager editMan = editItem.EditManager;
 
-        IGridColumnEditor iColumnIntenalName = editMan.GetColumnEditor("InternalName");
-        internalName = iColumnIntenalName as GridTextBoxColumnEditor;
+        IGridColumnEditor iColumnInternalName = editMan.GetColumnEditor("InternalName");
+        internalName = iColumnInternalName as GridTextBoxColumnEditor;
 
         IGridColumnEditor iColumnTitle = editMan.GetColumnEditor("Title");
         GridTextBoxColumnEditor title = iColumnTitle as GridTextBoxColumnEditor;
@@ -1330,7 +1330,7 @@ namespace Torvatec.WebPart.Aeme.F.WebPartMain.Class
     /// <summary>
     /// Deletes the selected navigation item from the configuration table.
     /// </summary>
-    protected void GridDeleteCommand(object sour, GridCommandEventArgs e)
+    protected void GridDeleteCommand(object source, GridCommandEventArgs e)
     {
       try
       {
@@ -1395,9 +1395,9 @@ namespace Torvatec.WebPart.Aeme.F.WebPartMain.Class
     /// <summary>
     /// Navigation Types helper for ConfigObjects
     /// </summary>
-    internal string NavigationTypes(HelperNavigationTypes provider)
+    internal string NavigationTypes(HelperNavigationTypes type)
     {
-      switch (provider)
+      switch (type)
       {
         case HelperNavigationTypes.Navigation:
           return AEBaseCommon.GetSPResource("WebPartMainPropertyDSTypeNavigation");
@@ -1486,7 +1486,7 @@ namespace Torvatec.WebPart.Aeme.F.WebPartMain.Class
       // Only rows of type Navigation can be parents, and they are listed alphabetically by
       // InternalName while keeping their row position as the key. Rows [0] "B" (Navigation), [1]
       // "A" (Navigation) and [2] "C" (DirectLink) give {1:"A", 0:"B"}.
-      foreach (DataRow row in currentDataTable.Select(filter, sort).AsEnumerable())
+      foreach (DataRow row in currentDataTable.Select(filter, sort))
       {
         // NavParent stores a row's position in configDt.Rows, not its InternalName. Parent
         // references therefore depend on row order, and deleting or reordering rows changes which

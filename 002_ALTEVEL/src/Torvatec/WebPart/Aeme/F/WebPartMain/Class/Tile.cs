@@ -39,7 +39,7 @@ namespace Torvatec.WebPart.Aeme.F.WebPartMain.Class
         internal string ImageUrl
         { get; set; }
 
-        internal int OderId
+        internal int OrderId
         { get; set; }
 
         protected List<TileData> myTiles = new List<TileData>();
@@ -75,7 +75,7 @@ namespace Torvatec.WebPart.Aeme.F.WebPartMain.Class
             tile.LaunchBehavior = LaunchBehaviour;
             tile.LinkLocation = DestinationUrl;
 
-            tile.TileOrder = OderId;
+            tile.TileOrder = OrderId;
             tile.AddCustomField("Extra", "ExtraValue");
             MyTiles.Add(tile);
         }
